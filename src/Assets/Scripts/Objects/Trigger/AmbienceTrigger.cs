@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AmbienceTrigger : Trigger {
+
+    public AudioClip ambience;
+
+    public override bool OnTrigger() {
+        Manager.GetInstance<AmbienceManager>().PlayAmbience(ambience);
+        return true;
+    }
+}
