@@ -70,7 +70,7 @@ public class IronLung : NPC
 		{
 		case ProgressionStates.GoingToTable:
 			Accelerate(1f);
-			Rotate(bfaster: false);
+			Rotate(invert: false);
 			if (Vector3.Distance(base.transform.position, tableLocation.position) <= 1f)
 			{
 				StopTracking();
@@ -87,7 +87,7 @@ public class IronLung : NPC
 			break;
 		case ProgressionStates.Leaving:
 			Accelerate(1f);
-			Rotate(bfaster: false);
+			Rotate(invert: false);
 			if (Vector3.Distance(base.transform.position, leavingLocation.position) <= 1f)
 			{
 				StopTracking();
@@ -99,7 +99,7 @@ public class IronLung : NPC
 			break;
 		case ProgressionStates.Chasing:
 			Accelerate(1.6f);
-			Rotate(bfaster: false);
+			Rotate(invert: false);
 			GoToLocation(((Component)player).transform.position);
 			if (angryTimer.HasTimerRunOut())
 			{

@@ -92,7 +92,7 @@ public class LoopholeMapController : MonoBehaviour
             return;
         }
         ambienceManager.PlayGlobalSFX(enter);
-        MapManager.Load(currentNode.targetMap, inDelay: true, 0.5f);
+        MapManager.Load(currentNode.targetMap, fade: true, 0.5f);
         StartCoroutine(VFX());
         isEntering = true;
     }

@@ -12,7 +12,7 @@ public class LoopholeTrigger : Trigger
     }
     public override bool OnTrigger()
     {
-        MapManager.Load("LoopholeMap", inDelay: true, 0.5f);
+        MapManager.Load("LoopholeMap", fade: true, 0.5f);
         ProgressionManager.UseLoophole();
         player.UseLoophole(loopholePosition);
         StartCoroutine(VFX());

@@ -46,7 +46,7 @@ public abstract class ControllableCharacter : Character
         CCUpdate();
     }
 
-    protected void Accelerate(float targetUniformSpeed)
+    protected void Accelerate(float targetUniformSpeed = 1f)
     {
         float oldSpeed = uniformSpeed;
         uniformSpeed = Mathf.Lerp(uniformSpeed, targetUniformSpeed, Time.deltaTime * acceleration);

@@ -154,7 +154,7 @@ public class TrashCollector_Courtyard : NPC
                 if (!IsTracking)
                 {
                     progressionStates = ProgressionStates.Waiting4;
-                    animator.CrossFadeInFixedTime("Ladder");
+                    animator.CrossFadeInFixedTime("Ladder", 0.2f);
                     Teleport(ladderLocation.position);
                     cb.Stop();
                 }
@@ -199,7 +199,7 @@ public class TrashCollector_Courtyard : NPC
         cb.clip = talk;
         cb.Play();
         
-        animator.CrossFadeInFixedTime("Idle");
+        animator.CrossFadeInFixedTime("Idle", 0.2f);
         feastingSource.Stop();
         
         // Useful informations #2
@@ -231,7 +231,7 @@ public class TrashCollector_Courtyard : NPC
 
     public void WaitForTrash()
     {
-        animator.CrossFadeInFixedTime("Idle");
+        animator.CrossFadeInFixedTime("Idle", 0.2f);
         progressionStates = ProgressionStates.Waiting3;
     }
 
@@ -239,7 +239,7 @@ public class TrashCollector_Courtyard : NPC
     public void Encounter2()
     {
         cb.Stop();
-        animator.CrossFadeInFixedTime("Thank");
+        animator.CrossFadeInFixedTime("Thank", 0.2f);
         
         if (wantedTrash == receivedTrash)
         {
@@ -299,7 +299,7 @@ public class TrashCollector_Courtyard : NPC
             npcName = "Trash Collector";
             progressionStates = ProgressionStates.GoingToScaffolding;
             GoToLocation(ladderLocation.position);
-            animator.CrossFadeInFixedTime("Walk");
+            animator.CrossFadeInFixedTime("Walk", 0.2f);
             
             // Point the player towards the chit chat spot
             chitChatTrigger1.SetActive(true);
@@ -314,7 +314,7 @@ public class TrashCollector_Courtyard : NPC
         feastingSource.Stop();
         progressionStates = ProgressionStates.GoingToScaffolding;
         GoToLocation(ladderLocation.position);
-        animator.CrossFadeInFixedTime("Walk");
+        animator.CrossFadeInFixedTime("Walk", 0.2f);
             
         // Point the player towards the chit chat spot
         chitChatTrigger1.SetActive(true);
@@ -325,7 +325,7 @@ public class TrashCollector_Courtyard : NPC
     {
         feastingSource.Stop();
         progressionStates = ProgressionStates.Waiting4;
-        animator.CrossFadeInFixedTime("Ladder");
+        animator.CrossFadeInFixedTime("Ladder", 0.2f);
         Teleport(ladderLocation.position);
         cb.Stop();
         StopTracking();
@@ -385,12 +385,12 @@ public class TrashCollector_Courtyard : NPC
         {
             Manager.GetInstance<DialogueManager>().Talk(this, "Good luck!", "See you around.");
             GoToLocation(feastingLocation.position);
-            animator.CrossFadeInFixedTime("Walk");
+            animator.CrossFadeInFixedTime("Walk", 0.2f);
             progressionStates = ProgressionStates.GoingToFeast;
         }
         else
         {
-            animator.CrossFadeInFixedTime("Idle");
+            animator.CrossFadeInFixedTime("Idle", 0.2f);
             Manager.GetInstance<DialogueManager>().Talk(this, "Good luck!");
         }
         Manager.GetInstance<DialogueManager>().MakeDialoguePersistent();
@@ -404,7 +404,7 @@ public class TrashCollector_Courtyard : NPC
         else // We're so desperate that we left the trash collector for dead >_<
         {
             Teleport(deathLocation.position, deathLocation.eulerAngles.y);
-            animator.CrossFadeInFixedTime("Dead");
+            animator.CrossFadeInFixedTime("Dead", 0.2f);
             deathSFX.Play();
             
             progressionStates = ProgressionStates.Dead;
@@ -423,13 +423,13 @@ public class TrashCollector_Courtyard : NPC
                 progressionStates = ProgressionStates.Waiting2; break;
             case ProgressionStates.TellingPrice:
                 cb.Stop();
-                animator.CrossFadeInFixedTime("Offer");
+                animator.CrossFadeInFixedTime("Offer", 0.2f);
                 progressionStates = ProgressionStates.OfferingKey;
                 keyInHand.SetActive(true);
                 break;
             case ProgressionStates.Encounter2:
                 cb.Stop();
-                animator.CrossFadeInFixedTime("Idle");
+                animator.CrossFadeInFixedTime("Idle", 0.2f);
                 GoToScaffolding();
                 break;
             // Do this when the trash collector is all done with chit chatting to the player

@@ -1,0 +1,6 @@
+using System.Collections;
+
+public interface IDestructable
+{
+    IEnumerator Destroy();
+}

@@ -1,0 +1,7 @@
+public interface IInteractable
+{
+    string Prompt { get; }
+    bool CanInteract { get; }
+
+    void Interact();
+}

@@ -1,0 +1,8 @@
+namespace FSM
+{
+    [System.Serializable]
+    public class FiniteStateMachine { }
+
+    [System.Serializable]
+    public class SubStateMachine { }
+}
