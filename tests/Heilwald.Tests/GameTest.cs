@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -43,6 +45,42 @@ public abstract class GameTest : IDisposable
         if (build != null) Host.Scenes[scene] = build;
         SceneManager.LoadScene(scene);
         Host.Step();
+    }
+
+    /// <summary>
+    /// Presses a control for one frame and lets go, as the player would
+    /// </summary>
+    protected static void Press(ButtonControl control)
+    {
+        control.Press();
+        Host.Step();
+        control.Release();
+        Host.Step();
+    }
+
+    /// <summary>
+    /// Turns the player's view onto a point with one frame of mouse movement, as the player would
+    /// </summary>
+    protected static void LookAt(PlayerController player, Vector3 point)
+    {
+        Vector3 direction = point - player.cam.transform.position;
+        float yaw = System.MathF.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
+        float pitch = -System.MathF.Atan2(direction.y, new Vector2(direction.x, direction.z).magnitude) * Mathf.Rad2Deg;
+        float scale = player.lookSpeed * SettingsManager.sensitivity;
+        float currentPitch = Mathf.DeltaAngle(0f, player.cam.transform.localEulerAngles.x);
+        Mouse.current.delta.Set(new Vector2(Mathf.DeltaAngle(player.transform.eulerAngles.y, yaw) / scale, (currentPitch - pitch) / scale));
+        Host.Step();
+        Mouse.current.delta.Set(Vector2.zero);
+        Host.Step();
+    }
+
+    /// <summary>
+    /// Looks at the point and presses E
+    /// </summary>
+    protected static void Interact(PlayerController player, Vector3 point)
+    {
+        LookAt(player, point);
+        Press(Keyboard.current.eKey);
     }
 
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
