@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
@@ -33,7 +35,19 @@ public abstract class GameTest : IDisposable
         Host.Reset();
         foreach (Type type in typeof(Manager).Assembly.GetTypes())
         {
-            if (!type.IsGenericTypeDefinition) type.TypeInitializer?.Invoke(null, null);
+            if (type.IsGenericTypeDefinition) continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, null);
+            }
+            if (type.TypeInitializer == null) continue;
+
+            // Runs the static initialiser again (reflection refuses once a type is initialised)
+            DynamicMethod initialiser = new DynamicMethod("Reinitialise", null, Type.EmptyTypes, type, true);
+            ILGenerator il = initialiser.GetILGenerator();
+            il.Emit(OpCodes.Call, type.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            initialiser.Invoke(null, null);
         }
     }
 
