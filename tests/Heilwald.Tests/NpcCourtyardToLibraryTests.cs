@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
 using Steamworks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -169,6 +170,129 @@ public class NpcCourtyardToLibraryTests : GameTest
         Until(() => wolfram.progressionStates == Wolfram.ProgressionStates.Overwhelm_Shower);
         Assert.True(swimmer == null);
         Caught(player, "WolframCatch", wolfram, "Bathhouse_Shower");
+
+        // Wolfram in the showers flees, bonks on the pipe twice and has a valve turned each time: the water drains
+        (player, WolframShower shower) = (Find<PlayerController>(), Find<WolframShower>());
+        shower.Activate();
+        Until(() => shower.state == WolframShower.States.Bonked);
+        Talk(player, shower);
+        Assert.False(player.canMove);
+        Host.Run(1f);
+        shower.StopTurning();
+        shower.CrawlOff();
+        Host.Step();
+        Assert.Equal("It's water outflow has decreased!", Line());
+        Until(() => shower.state == WolframShower.States.Bonked);
+        Keyboard.current.wKey.Press();
+        Host.Run(.3f);
+        Keyboard.current.wKey.Release();
+        Talk(player, shower);
+        shower.StopTurning();
+        Host.Step();
+        Assert.Equal("That did it!", Line());
+        Host.Run(8.5f);
+        Assert.False(shower.exitDoor.locked);
+        Assert.Equal(-2f, shower.water.position.y, 1);
+
+        // Without the watch given, no toilet patient; walking away from Wolfram twice: warned, then caught to detention
+        File.Delete("Save/Progression.xml");
+        Restart();
+        Load("Bathhouse");
+        (player, wolfram) = (Find<PlayerController>(), Find<Wolfram>());
+        Assert.True(Find<ToiletPatient_Bathhouse>() == null);
+        Talk(player, wolfram);
+        RunOut();
+        Interact(player, new Vector3(-2.5f, 1f, 0f));
+        Host.Run(1.5f);
+        Talk(player, wolfram);
+        Keyboard.current.sKey.Press();
+        Until(() => Line() == "What do you think you're doing?");
+        Until(() => wolfram.progressionStates == Wolfram.ProgressionStates.Overwhelm_Detention);
+        Keyboard.current.sKey.Release();
+        Caught(player, "WolframCatch", wolfram, "PrisonBlock");
+
+        // Hunted without a shower: caught to the cleaner, who catches too, and slips on the soap
+        Restart();
+        Load("Bathhouse");
+        (player, wolfram) = (Find<PlayerController>(), Find<Wolfram>());
+        wolfram.Warp();
+        wolfram.WarpComplete();
+        Until(() => wolfram.progressionStates == Wolfram.ProgressionStates.Overwhelm_NoShower);
+        Caught(player, "WolframCatch", wolfram, "Bathhouse_Cleaner");
+        (player, WolframCleaner cleaner) = (Find<PlayerController>(), Find<WolframCleaner>());
+        cleaner.GoAfterPlayer();
+        Until(() => cleaner.state == WolframCleaner.States.Overwhelming);
+        Caught(player, "CleanerCatch", cleaner, "Bathhouse_Cleaner");
+        Assert.True(cleaner == null);
+        (player, cleaner) = (Find<PlayerController>(), Find<WolframCleaner>());
+        Interact(player, new Vector3(-2.5f, .5f, 0f));
+        Assert.Equal("Hm... could be useful.", Line());
+        Interact(player, new Vector3(0f, .5f, 4f));
+        Interact(player, new Vector3(2.5f, 1f, 0f));
+        Assert.Equal("This should make the floor nice and slippery!", Line());
+        cleaner.GoAfterPlayer();
+        Until(() => cleaner.state == WolframCleaner.States.Dead);
+        Assert.True(cleaner.exitKey.activeSelf);
+    }
+
+    [Fact]
+    public void J30_LibraryAndAttic()
+    {
+        // Hauser lets the player look around on one condition; Dokhu asks for Gregory, and takes the crown on his birthday
+        ProgressionManager.crownWasObtained = true;
+        Load("Attic");
+        (PlayerController player, Hauser hauser, Dokhu dokhu) = (Find<PlayerController>(), Find<Hauser>(), Find<Dokhu>());
+        Talk(player, hauser);
+        Assert.Equal("What? Another one?", Line());
+        RunOut();
+        Assert.False(hauser.atticBarrier.activeSelf);
+        Talk(player, dokhu);
+        Until(() => Line().Contains("Gregory"));
+        RunOut();
+        Assert.False(dokhu.CanInteract);
+        Find<ProgressionManager>().LearnDokhusBirthday();
+        Assert.Equal("Give Paper Crown", dokhu.Prompt);
+        Talk(player, dokhu);
+        RunOut();
+        Assert.True(dokhu.crown.activeSelf && !dokhu.hat.activeSelf && Saved("HasCrown"));
+
+        // The gift on the desk, the attic key taken, Gregory found and given to Dokhu
+        hauser.Encounter2();
+        Host.Step();
+        Assert.Equal("You really like snooping around other peoples belongings, don't you?", Line());
+        Interact(player, new Vector3(-2.5f, .5f, 0f));
+        Assert.Equal("I mean, he said not to take anything but...", Line());
+        Interact(player, new Vector3(-2f, .5f, 2f));
+        Assert.Equal("What a huge lad!", Line());
+        dokhu.PlayerExitAttic();
+        Assert.Equal("Give Teddy Bear", dokhu.Prompt);
+        Talk(player, dokhu);
+        Host.Run(2f);
+        Assert.Equal("Gregory!", Line());
+        Assert.True(Saved("HasGregory"));
+        RunOut();
+
+        // Unseen, Hauser warps ahead of the player, chases and catches him: the transition to the library
+        LookAt(player, new Vector3(0f, 1f, 6f));
+        Keyboard.current.wKey.Press();
+        Until(() => hauser.progressionStates == Hauser.ProgressionStates.Chasing);
+        Keyboard.current.wKey.Release();
+        Until(() => hauser.progressionStates == Hauser.ProgressionStates.Overwhelming);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("HauserCatch"));
+        Until(() => ActiveScene == "Transition_Lore");
+        Until(() => ActiveScene == "HausersLibrary");
+
+        // Dokhu in the library walks off to the pedestal and tells of it
+        (player, Dokhu_Library library) = (Find<PlayerController>(), Find<Dokhu_Library>());
+        Assert.True(library.crown.activeSelf);
+        Talk(player, library);
+        Assert.Equal("Good god, how did all this happen?", Line());
+        RunOut();
+        Until(() => library.progressionStates == Dokhu_Library.ProgressionStates.Waiting2);
+        Talk(player, library);
+        Assert.Equal("See that thing over there?", Line());
+        RunOut();
+        Assert.True(Saved("PedestalUnlocked"));
     }
 
     #region Scenes
@@ -247,10 +371,73 @@ public class NpcCourtyardToLibraryTests : GameTest
 
     static void BathhouseCleaner()
     {
+        GameScenes.Base();
+        WolframCleaner cleaner = Npc<WolframCleaner>(new Vector3(0f, 0f, 20f));
+        cleaner.patrolPoints = new[] { Point(new Vector3(0f, 0f, 40f)) };
+        cleaner.exitKey.SetActive(false);
+        SoapShowerTrigger soap = Fill(Box<SoapShowerTrigger>(new Vector3(0f, .5f, 4f)));
+        soap.GetComponent<BoxCollider>().size = new Vector3(4f, 1f, 3f);
+        soap.GetComponent<BoxCollider>().isTrigger = true;
+        soap.wolframCleaner = cleaner;
+        soap.soapOnGround.SetActive(false);
+        soap.showers = new[] { Shower(new Vector3(2.5f, 1f, 0f)) };
+        soap.showers[0].isWorking = false;
+        soap.showers[0].onInteractNotWorking.AddListener(cleaner.PlayerTestShowers);
+        soap.showers[0].onInteractNotWorking.AddListener(soap.TryBubble);
+        GeneralPickup soapBar = Box<GeneralPickup>(new Vector3(-2.5f, .5f, 0f));
+        soapBar.pickupType = GeneralPickup.PickupType.Key;
+        soapBar.onPickUp.AddListener(cleaner.PlayerTakeSoap);
     }
 
     static void BathhouseShower()
     {
+        PlayerController player = GameScenes.Base();
+        player.transform.position = new Vector3(0f, 0f, 18f);
+        player.transform.eulerAngles = new Vector3(0f, 180f, 0f);
+        WolframShower wolfram = Npc<WolframShower>(new Vector3(0f, 0f, 33f));
+        wolfram.stoppingDistance = 1f;
+        wolfram.patrolPoints = new[] { Point(Vector3.zero), Point(new Vector3(0f, 0f, 35f)) };
+        wolfram.leftValve = Point(Vector3.zero);
+        wolfram.rightValve = Point(Vector3.zero);
+        wolfram.water = Point(Vector3.up);
+        wolfram.exitDoor = Door(new Vector3(0f, 0f, -10f), true);
+        PipeBonkTrigger pipe = Box<PipeBonkTrigger>(new Vector3(0f, 2.2f, 15f));
+        pipe.GetComponent<BoxCollider>().size = new Vector3(4f, 1f, 1f);
+        pipe.GetComponent<BoxCollider>().isTrigger = true;
+        pipe.wolframShower = wolfram;
+    }
+
+    static void Attic()
+    {
+        GameScenes.Base();
+        Hauser hauser = Npc<Hauser>(new Vector3(0f, 0f, -2.5f));
+        hauser.toLibrary = ScriptableObject.CreateInstance<SceneTransitionObject>();
+        hauser.toLibrary.nextScene = "HausersLibrary";
+        Key atticKey = Box<Key>(new Vector3(-2.5f, .5f, 0f));
+        atticKey.gameObject.AddComponent<MeshRenderer>();
+        atticKey.onPickUp.AddListener(hauser.PlayerTakeAtticKey);
+        GeneralPickup gregory = Box<GeneralPickup>(new Vector3(-2f, .5f, 2f));
+        gregory.pickupType = GeneralPickup.PickupType.Gregory;
+        gregory.onPickUp.AddListener(hauser.PlayerTakeGregory);
+        HauserTeleportTrigger warp = Box<HauserTeleportTrigger>(new Vector3(0f, 1f, 6f));
+        warp.GetComponent<BoxCollider>().isTrigger = true;
+        warp.destination = Point(new Vector3(0f, 0f, 12f));
+        Dokhu dokhu = Npc<Dokhu>(new Vector3(2.5f, 0f, 0f));
+        dokhu.crown.SetActive(false);
+    }
+
+    static void HausersLibrary()
+    {
+        GameScenes.Base();
+        Dokhu_Library dokhu = Npc<Dokhu_Library>(new Vector3(0f, 0f, 2.5f));
+        dokhu.currentPosition = Point(dokhu.transform.position);
+        dokhu.pedestalPosition = Point(new Vector3(2.5f, 0f, 0f));
+    }
+
+    static void TransitionLore()
+    {
+        GameScenes.Managers();
+        GameScenes.Add<SceneTransition>("Transition").textDisplay = GameScenes.Add<TextMeshProUGUI>("Lore");
     }
 
     #endregion
@@ -282,6 +469,9 @@ public class NpcCourtyardToLibraryTests : GameTest
         Host.Scenes["Bathhouse"] = Bathhouse;
         Host.Scenes["Bathhouse_Cleaner"] = BathhouseCleaner;
         Host.Scenes["Bathhouse_Shower"] = BathhouseShower;
+        Host.Scenes["Attic"] = Attic;
+        Host.Scenes["HausersLibrary"] = HausersLibrary;
+        Host.Scenes["Transition_Lore"] = TransitionLore;
     }
 
     /// <summary>
