@@ -181,8 +181,13 @@ public class NpcCourtyardToLibraryTests : GameTest
     [Fact]
     public void J30_LibraryAndAttic()
     {
-        // Hauser's condition; Dokhu asks for Gregory, and takes the crown once the player knows of his birthday
+        // Before Gregory is found, Dokhu is not in the library (the crown was found earlier)
         ProgressionManager.crownWasObtained = true;
+        Load("HausersLibrary");
+        Assert.True(Find<Dokhu_Library>() == null);
+
+        // Hauser's condition; Dokhu asks for Gregory, and takes the crown once the player knows of his birthday
+        Restart();
         Load("Attic");
         Hauser hauser = Find<Hauser>();
         Dokhu dokhu = Find<Dokhu>();
