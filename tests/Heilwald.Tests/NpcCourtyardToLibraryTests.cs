@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Reflection.Emit;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -361,24 +360,10 @@ public class NpcCourtyardToLibraryTests : GameTest
 
     #region Helpers
 
-    // A new run with the game's statics truly reset and these scenes registered. GameTest.NewRun's
-    // TypeInitializer.Invoke runs no initializer again on .NET 10: Manager instances and progression would last
+    // A new run with these scenes registered
     static void Restart()
     {
         NewRun();
-        foreach (Type type in typeof(Manager).Assembly.GetTypes())
-        {
-            if (type.IsGenericTypeDefinition || type.Name.StartsWith("<")) continue;
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-            }
-            if (type.TypeInitializer == null) continue;
-            DynamicMethod initializer = new DynamicMethod("Initialize", null, Type.EmptyTypes, type.Module, true);
-            initializer.GetILGenerator().Emit(OpCodes.Call, type.TypeInitializer);
-            initializer.GetILGenerator().Emit(OpCodes.Ret);
-            initializer.Invoke(null, null);
-        }
         foreach (Action scene in new Action[] { Trashyard, Courtyard, Bathhouse, Bathhouse_Cleaner, Bathhouse_Shower, Attic, HausersLibrary, Transition_Lore })
         {
             Host.Scenes[scene.Method.Name] = scene;
