@@ -1,0 +1,207 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static GameScenes;
+
+public class ObjectTests : GameTest
+{
+    PlayerController player;
+
+    #region Builders
+
+    /// <summary>
+    /// An object of the scene: the script on a box collider with an audio source (and a renderer), as the scene holds it
+    /// </summary>
+    static T Obj<T>(Vector3 position, float size = 1f, Transform parent = null) where T : Component
+    {
+        GameObject gameObject = new GameObject(typeof(T).Name);
+        gameObject.transform.SetParent(parent, false);
+        gameObject.transform.position = position;
+        gameObject.AddComponent<BoxCollider>().size = Vector3.one * size;
+        gameObject.AddComponent<AudioSource>().clip = Clip(typeof(T).Name + "SFX");
+        gameObject.AddComponent<MeshRenderer>();
+        return gameObject.AddComponent<T>();
+    }
+
+    static AudioClipCollectionObject Clips(string name)
+    {
+        AudioClipCollectionObject clips = ScriptableObject.CreateInstance<AudioClipCollectionObject>();
+        clips.clips = new[] { Clip(name) };
+        return clips;
+    }
+
+    static string Prompt => Find<InteractionManager>().promptDisplay.text;
+
+    static string Said => Find<DialogueManager>().textDisplay.text;
+
+    /// <summary>
+    /// Turns to the point and walks there with W, as the player would
+    /// </summary>
+    void WalkTo(Vector3 point)
+    {
+        LookAt(player, point + Vector3.up * 1.6f);
+        Vector3 way = point - player.transform.position;
+        way.y = 0f;
+        Keyboard.current.wKey.Press();
+        Host.Run(way.magnitude / player.movementSpeed);
+        Keyboard.current.wKey.Release();
+        Host.Step();
+    }
+
+    /// <summary>
+    /// What the game prints while the action runs
+    /// </summary>
+    static string Log(System.Action action)
+    {
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        action();
+        System.Console.SetOut(new System.IO.StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+        return log.ToString();
+    }
+
+    #endregion
+
+    static T Door<T>(Vector3 position) where T : Door
+    {
+        T door = Obj<T>(position);
+        door.gameObject.tag = "Door";
+        door.GetComponent<BoxCollider>().center = new Vector3(0.5f, 1f, 0f);
+        door.initialDirectionMode = global::Door.InitialDirection.FrontBack;
+        door.doorRotationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        door.doorOpening = Clips("DoorOpening");
+        door.doorLocked = Clip("DoorLocked");
+        return door;
+    }
+
+    [Fact]
+    public void J16_Doors()
+    {
+        Door door = null, locked = null;
+        ToiletPatient patient = null;
+        Load("OfficeArea", () =>
+        {
+            player = Base();
+            door = Door<Door>(new Vector3(0f, 0f, 2f));
+            BoxCollider trigger = door.gameObject.AddComponent<BoxCollider>();
+            (trigger.isTrigger, trigger.center, trigger.size) = (true, new Vector3(0.5f, 1f, 1f), new Vector3(1f, 2f, 4f));
+            patient = Character<ToiletPatient>("ToiletPatient", new Vector3(0.5f, 0f, 9f));
+            (patient.glassOfWater, patient.bell) = (new GameObject("Water"), new GameObject("Bell"));
+            locked = Door<Door>(new Vector3(-0.5f, 0f, -2f));
+            locked.locked = true;
+            locked.requiredKey = Obj<Key>(new Vector3(2f, 1f, 0f), 0.3f);
+            locked.requiredKey.keyName = "Office Key";
+            Door<Door>(new Vector3(-2.5f, 0f, 0f)).targetScene = "Sickward";
+        });
+        Vector3 doorPoint = new Vector3(0.5f, 1f, 2f), lockedPoint = new Vector3(0f, 1f, -2f);
+
+        // The door opens away from the player and closes again
+        LookAt(player, doorPoint);
+        Assert.Equal("Open", Prompt);
+        Press(Keyboard.current.eKey);
+        Host.Run(1f);
+        Assert.True(door.IsOpen);
+        Assert.InRange(Mathf.DeltaAngle(0f, door.transform.localEulerAngles.y), -80f, -70f);
+        Assert.Equal("Close", Prompt);
+        Press(Keyboard.current.eKey);
+        Host.Run(1f);
+        Assert.False(door.IsOpen);
+        Assert.InRange(Mathf.DeltaAngle(0f, door.transform.localEulerAngles.y), -5f, 5f);
+
+        // The patient crawling up to the player opens it away from himself
+        patient.ApproachPlayer();
+        Host.Run(3f);
+        Assert.True(door.IsOpen);
+        Assert.InRange(Mathf.DeltaAngle(0f, door.transform.localEulerAngles.y), 70f, 80f);
+
+        // Locked: "Open" until tried, then "Locked"; the key opens it
+        LookAt(player, lockedPoint);
+        Assert.Equal("Open", Prompt);
+        Press(Keyboard.current.eKey);
+        Assert.Equal("Locked", Prompt);
+        Assert.Contains(locked.doorLocked, locked.GetComponent<AudioSource>().oneShots);
+        Interact(player, locked.requiredKey.transform.position);
+        Assert.True(locked.requiredKey.obtained);
+        Interact(player, lockedPoint);
+        Host.Run(1f);
+        Assert.True(locked.IsOpen);
+
+        // Leaving the area loads the target scene; its door back places the player at its spawn point
+        Transform spawn = null;
+        SecurityDoor security = null;
+        Barrier barrier = null;
+        VaultDoor vault = null;
+        Door exit = null;
+        Host.Scenes["Sickward"] = () =>
+        {
+            Base();
+            Door back = Door<Door>(new Vector3(5f, 0f, 5f));
+            back.targetScene = "OfficeArea";
+            back.spawnPoint = spawn = new GameObject("Spawn").transform;
+            spawn.position = new Vector3(5f, 0f, 3f);
+            security = Door<SecurityDoor>(new Vector3(7f, 0f, 3f));
+            (security.requiredCard, security.alarm) = (Keycard.KeycardType.Red, Clip("Alarm"));
+            Obj<Keycard>(new Vector3(3f, 1f, 3f), 0.3f).keycardType = Keycard.KeycardType.Red;
+            barrier = Obj<Barrier>(new Vector3(5f, 1f, 1f));
+            Obj<GeneralPickup>(new Vector3(3.5f, 1f, 1.5f)).pickupType = GeneralPickup.PickupType.Crowbar;
+            Add<RangeDetector>("Range", Obj<FireDoor>(new Vector3(20f, 0f, 3f)).transform).range = 3f;
+            vault = Obj<VaultDoor>(Vector3.zero, 1f, new GameObject("Vault").transform);
+            vault.transform.parent.position = new Vector3(0f, 0f, 20f);
+            vault.alarmAudioSource = Add<AudioSource>("VaultAlarm");
+            vault.alarmAudioSource.clip = Clip("VaultAlarm", 20f);
+            exit = Door<Door>(new Vector3(20f, 0f, -1.5f));
+            (exit.transitionInsteadOfLoad, exit.transition) = (true, ScriptableObject.CreateInstance<SceneTransitionObject>());
+            exit.transition.nextScene = "Cafeteria";
+        };
+        LookAt(player, new Vector3(-2f, 1f, 0f));
+        Assert.Equal("Leave Area?", Prompt);
+        Press(Keyboard.current.eKey);
+        Host.Run(1.5f);
+        Assert.Equal("Sickward", ActiveScene);
+        Assert.Equal("OfficeArea", MapManager.previousScene);
+        player = Find<PlayerController>();
+        Assert.Equal(spawn.position, player.transform.position);
+
+        // The security door without its keycard: locked; with it: the alarm and it opens
+        Vector3 securityPoint = new Vector3(7.5f, 1f, 3f);
+        Interact(player, securityPoint);
+        Assert.Equal("Locked", Prompt);
+        Assert.False(security.IsOpen);
+        Interact(player, new Vector3(3f, 1f, 3f));
+        Assert.True(ProgressionManager.HasKeycard(Keycard.KeycardType.Red));
+        LookAt(player, securityPoint);
+        Assert.Equal("Open", Prompt);
+        Press(Keyboard.current.eKey);
+        Host.Run(1f);
+        Assert.True(security.IsOpen);
+        Assert.Contains(security.alarm, security.GetComponent<AudioSource>().oneShots);
+
+        // The barrier can be pried only with the crowbar
+        LookAt(player, barrier.transform.position);
+        Assert.Equal("", Prompt);
+        Interact(player, new Vector3(3.5f, 1f, 1.5f));
+        LookAt(player, barrier.transform.position);
+        Assert.Equal("Pry Barrier", Prompt);
+        Press(Keyboard.current.eKey);
+        Assert.False(barrier.GetComponent<BoxCollider>().enabled);
+        Assert.True(barrier.GetComponent<AudioSource>().isPlaying);
+
+        // The vault door rises with its alarm, as the scene's event opens it
+        vault.Open();
+        Host.Run(10f);
+        Assert.InRange(vault.transform.position.y, 9.9f, 10.1f);
+        Assert.True(vault.alarmAudioSource.isPlaying);
+
+        // Near the fire door its registered interaction shows and E uses it
+        WalkTo(new Vector3(20f, 0f, 1f));
+        Assert.Equal("Open", Prompt);
+        Assert.Contains("Opening", Log(() => Press(Keyboard.current.eKey)));
+        Assert.Equal("", Prompt);
+
+        // A transition door plays its transition
+        Interact(player, new Vector3(20.5f, 1f, -1.5f));
+        Host.Run(3f);
+        Assert.Equal("Transition_Lore", ActiveScene);
+        Assert.Same(exit.transition, SceneTransition.currentTransition);
+    }
+}
