@@ -7,6 +7,37 @@ public class ObjectTests : GameTest
 {
     PlayerController player;
 
+    public ObjectTests() => ResetStatics();
+
+    /// <summary>
+    /// GameTest.NewRun's TypeInitializer.Invoke does not run a static constructor again on .NET 10, so the game's
+    /// statics stayed from the last run (and the last test): here each is cleared and its static constructor called
+    /// </summary>
+    static new void NewRun()
+    {
+        GameTest.NewRun();
+        ResetStatics();
+    }
+
+    static void ResetStatics()
+    {
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        foreach (System.Type type in typeof(Manager).Assembly.GetTypes())
+        {
+            if (type.IsGenericTypeDefinition) continue;
+            foreach (System.Reflection.FieldInfo field in type.GetFields(flags | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null);
+            }
+            if (type.TypeInitializer == null) continue;
+            System.Reflection.Emit.DynamicMethod cctor = new System.Reflection.Emit.DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
+            System.Reflection.Emit.ILGenerator il = cctor.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Call, type.TypeInitializer);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            ((System.Action)cctor.CreateDelegate(typeof(System.Action)))();
+        }
+    }
+
     #region Builders
 
     /// <summary>
@@ -29,6 +60,11 @@ public class ObjectTests : GameTest
         clips.clips = new[] { Clip(name) };
         return clips;
     }
+
+    /// <summary>
+    /// The i-th of eight places around the player's start, within reach
+    /// </summary>
+    static Vector3 At(int i) => new Vector3(2f * Mathf.Sin(i * Mathf.PI / 4f), 1f, 2f * Mathf.Cos(i * Mathf.PI / 4f));
 
     static string Prompt => Find<InteractionManager>().promptDisplay.text;
 
@@ -203,5 +239,59 @@ public class ObjectTests : GameTest
         Host.Run(3f);
         Assert.Equal("Transition_Lore", ActiveScene);
         Assert.Same(exit.transition, SceneTransition.currentTransition);
+    }
+
+    static void Pickups()
+    {
+        Base();
+        Obj<GeneralPickup>(At(0), 0.5f).pickupType = GeneralPickup.PickupType.Match;
+        Obj<Keycard>(At(1), 0.5f).keycardType = Keycard.KeycardType.Green;
+        Newspaper newspaper = Obj<Newspaper>(At(2), 0.5f);
+        (newspaper.newspaperType, newspaper.previousScene) = (Newspaper.NewspaperType.Cafeteria_Sickroom, "Sickward");
+        (newspaper.pickUpDialogue, newspaper.pickUpSFX) = (new[] { "A newspaper." }, Clips("Paper"));
+        Obj<GoldenToilet>(At(3), 0.5f).gameObject.AddComponent<ParticleSystem>();
+        Obj<Crown>(At(4), 0.5f);
+        Obj<Trashcan>(At(5), 0.5f);
+        Obj<SpicePickup>(At(6), 0.5f).spiceType = SpicePickup.SpiceType.Garlic;
+    }
+
+    [Fact]
+    public void J17_Pickups()
+    {
+        // Arriving from elsewhere: no newspaper; no crown before the soup was seasoned
+        MapManager.previousScene = "OfficeArea";
+        Load("Cafeteria", Pickups);
+        Assert.Null(Find<Newspaper>());
+        Assert.Null(Find<Crown>());
+
+        MapManager.previousScene = "Sickward";
+        MapManager.Load("Cafeteria", false);
+        Host.Step();
+        player = Find<PlayerController>();
+        foreach (int i in new[] { 0, 1, 2, 3, 5, 6 }) Interact(player, At(i));
+        Assert.True(player.HasItem(GeneralPickup.PickupType.Match | GeneralPickup.PickupType.Trash));
+        Assert.Null(Find<GeneralPickup>());
+        Assert.Equal("A newspaper.", Said);
+        Assert.Equal(new[] { SpicePickup.SpiceType.Garlic }, SpicePickup.collectedSpices);
+        Assert.False(Find<GoldenToilet>().CanInteract);
+        LookAt(player, At(5));
+        Assert.Equal("", Prompt);
+
+        // The game restarts after the soup was seasoned: what was picked up stays gone, the crown is there
+        ProgressionManager.soupWasSeasoned = true;
+        ProgressionManager.Save();
+        NewRun();
+        Load("Cafeteria", Pickups);
+        Assert.Null(Find<Keycard>());
+        Assert.Null(Find<Newspaper>());
+        Assert.Null(Find<GoldenToilet>());
+        Assert.True(ProgressionManager.HasKeycard(Keycard.KeycardType.Green));
+        Assert.True(ProgressionManager.HasNewspaper(Newspaper.NewspaperType.Cafeteria_Sickroom));
+        Assert.True(ProgressionManager.HasGoldenToilet(GoldenToilet.GoldenToiletType.First));
+        Interact(Find<PlayerController>(), At(4));
+        Assert.Null(Find<Crown>());
+
+        Assert.Equal("It's the birthday patient's paper crown", Said);
+        Assert.Contains("CrownWasObtained\" type=\"System.Boolean\" value=\"True", System.IO.File.ReadAllText("Save/Progression.xml"));
     }
 }
