@@ -294,4 +294,48 @@ public class ObjectTests : GameTest
         Assert.Equal("It's the birthday patient's paper crown", Said);
         Assert.Contains("CrownWasObtained\" type=\"System.Boolean\" value=\"True", System.IO.File.ReadAllText("Save/Progression.xml"));
     }
+
+    [Fact]
+    public void J18_KnowledgePedestal()
+    {
+        KnowledgePedestal pedestal = null;
+        ProgressionManager.dokhuHasGregory = true;
+        Load("HausersLibrary", () =>
+        {
+            player = Base();
+            pedestal = Obj<KnowledgePedestal>(At(0));
+            (pedestal.display, pedestal.drawer) = (Add<Transform>("Display", pedestal.transform), Add<Transform>("Drawer", pedestal.transform));
+            pedestal.keycard = Obj<Keycard>(At(1), 0.3f).gameObject;
+            (pedestal.turnSFX, pedestal.insertSFX, pedestal.unlockSFX) = (Clips("Turn"), Clips("Insert"), Clip("Unlock"));
+            Dokhu_Library dokhu = Character<Dokhu_Library>("Dokhu", new Vector3(2f, 0f, 0f));
+            (dokhu.progressionStates, dokhu.hat, dokhu.crown) = (Dokhu_Library.ProgressionStates.Waiting2, new GameObject("Hat"), new GameObject("Crown"));
+        });
+
+        // Locked until Dokhu tells of it
+        Interact(player, At(0));
+        Assert.Equal("A weird pedestal.", Said);
+        Interact(player, new Vector3(2f, 0.5f, 0f));
+        Assert.Equal("See that thing over there?", Said);
+        Host.Run(31f);
+        Assert.True(ProgressionManager.pedestalUnlocked);
+        LookAt(player, At(0));
+        Assert.Equal("Insert Item of Knowledge", Prompt);
+        Press(Keyboard.current.eKey);
+        Assert.Equal("I don't have anything to insert.", Said);
+
+        // Each obtained newspaper is inserted and turns it; after the fifth the drawer opens with the keycard
+        ProgressionManager.newspapersInPosession = 0b11111;
+        Assert.False(pedestal.keycard.activeSelf);
+        for (int i = 4; i >= 0; i--)
+        {
+            Press(Keyboard.current.eKey);
+            Host.Run(1.1f);
+            Assert.Equal(i * 60f, pedestal.display.localEulerAngles.y, 0.5f);
+        }
+        Host.Run(1f);
+        Assert.Equal(5, ProgressionManager.newspapersInserted);
+        Assert.Equal(1.5f, pedestal.drawer.localPosition.z, 0.05f);
+        Assert.True(pedestal.keycard.activeSelf);
+        Assert.Equal("", Prompt);
+    }
 }
