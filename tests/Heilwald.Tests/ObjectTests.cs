@@ -338,4 +338,44 @@ public class ObjectTests : GameTest
         Assert.True(pedestal.keycard.activeSelf);
         Assert.Equal("", Prompt);
     }
+
+    [Fact]
+    public void J19_Clock()
+    {
+        Clock clock = null;
+        NurseHelene helene = null;
+        Load("PatientHall", () =>
+        {
+            player = Base();
+            clock = Obj<Clock>(At(0));
+            (clock.shortPointer, clock.longPointer) = (Add<Transform>("Short", clock.transform), Add<Transform>("Long", clock.transform));
+            (clock.hours, clock.ticking, clock.bellSFX, clock.bellStopSFX) = (5, Clips("Tick"), Add<AudioSource>("Bell"), Clip("BellStop"));
+            clock.bellSFX.clip = Clip("Bell", 30f);
+            helene = Character<NurseHelene>("Helene", new Vector3(20f, 0f, 0f));
+            (helene.patrolPoints, helene.chair, helene.speedParticles) = (new[] { Add<Transform>("Patient") }, Add<Transform>("Chair"), Add<ParticleSystem>("Speed"));
+            helene.patrolPoints[0].position = new Vector3(30f, 0f, 0f);
+        });
+
+        // Inspect, then turn the hour hand to 10
+        Interact(player, At(0));
+        Assert.Equal("5 PM?", Said);
+        Assert.Equal("Turn Clock Hand", Prompt);
+        for (int i = 0; i < 5; i++) Press(Keyboard.current.eKey);
+        Assert.Equal(10, clock.hours);
+        Assert.Equal(60f, Mathf.DeltaAngle(0f, clock.longPointer.localEulerAngles.x), 0.5f);
+
+        // At 10:00 the bell rings, Helene thanks, then the player speaks and the bell stops
+        Host.Run(1f);
+        while (clock.minutes != 0) Host.Step();
+        Assert.True(clock.bellSFX.isPlaying);
+        Assert.Equal(NurseHelene.ProgressionStates.Thanking, helene.progressionStates);
+        Host.Run(2.1f);
+        Assert.Equal("There we go!", Said);
+        Host.Run(3f);
+        Assert.False(clock.bellSFX.isPlaying);
+        Assert.Contains(clock.bellStopSFX, clock.bellSFX.oneShots);
+
+        DevConsole.Console.Execute("Solve");
+        Assert.Equal((10, 59), (clock.hours, clock.minutes));
+    }
 }
