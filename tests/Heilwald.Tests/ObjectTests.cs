@@ -378,4 +378,129 @@ public class ObjectTests : GameTest
         DevConsole.Console.Execute("Solve");
         Assert.Equal((10, 59), (clock.hours, clock.minutes));
     }
+
+    static LoopholeGuide Guide(float x)
+    {
+        LoopholeGuide guide = Obj<LoopholeGuide>(new Vector3(x, 1f, 0f));
+        (Add<Light>("Light", guide.transform).intensity, guide.GetComponent<AudioSource>().clip) = (0f, Clip("Hum", 60f));
+        Add<ParticleSystem>("Particles", guide.transform);
+        return guide;
+    }
+
+    [Fact]
+    public void J20_Machines()
+    {
+        Generator generator = null;
+        Lever lever = null;
+        Plug plug = null;
+        OilLamp lamp = null;
+        Shower shower = null;
+        JudgementPedestal judgement = null;
+        LoopholeGuide guide = null;
+        RoamingSickness sickness = null;
+        Load("ElectroshockWard", () =>
+        {
+            player = Base();
+            generator = Obj<Generator>(At(0), 0.5f);
+            (generator.lever, generator.leverInterpolation, generator.light) = (Add<Transform>("Lever", generator.transform), AnimationCurve.Linear(0f, 0f, 1f, 1f), Add<Light>("Light"));
+            (generator.lightRenderer, generator.targetLightMaterial, generator.prompt) = (Add<MeshRenderer>("Bulb"), new Material(), "Shut Down");
+            lever = Obj<Lever>(At(1), 0.5f);
+            (lever.smoothingCurve, lever.prompt) = (AnimationCurve.Linear(0f, 0f, 1f, 1f), "Pull");
+            Add<Transform>("Handle", lever.transform);
+            plug = Obj<Plug>(At(2), 0.5f);
+            (plug.plug, plug.pullSFX, plug.popSFX) = (Add<Transform>("Plug", plug.transform), Clips("Pull"), Clip("Pop"));
+            Obj<PlugShut>(At(3), 0.5f);
+            lamp = Obj<OilLamp>(At(4), 0.5f);
+            (lamp.depleteMatches, lamp.lightSFX) = (true, Clip("Light"));
+            Add<Light>("Light", lamp.transform).intensity = 0f;
+            Add<ParticleSystem>("Flame", lamp.transform);
+            shower = Obj<Shower>(At(5), 0.5f);
+            (shower.audioSource, shower.water, shower.waterRenderer) = (shower.GetComponent<AudioSource>(), new GameObject("Water"), Add<MeshRenderer>("WaterMesh"));
+            shower.water.SetActive(false);
+            Bell bell = Obj<Bell>(At(6), 0.5f);
+            judgement = Obj<JudgementPedestal>(At(7), 0.5f);
+            (judgement.roller, judgement.turnSFX, judgement.passOn2) = (Add<Transform>("Roller", judgement.transform), Clips("Turn"), true);
+            HintInteractable hint = Obj<HintInteractable>(new Vector3(0f, 2.6f, 1.5f), 0.5f);
+            hint.hint = new[] { "Someone scratched a name here." };
+            guide = Guide(40f);
+            guide.next = Guide(80f);
+            sickness = Obj<RoamingSickness>(new Vector3(-30f, 0f, 0f));
+            (sickness.screams, sickness.footstepsBase, sickness.footstepsSickness) = (Clips("Scream"), Clips("Step"), Clips("Sick"));
+            sickness.patrolPoints = new[] { Add<Transform>("Patrol") };
+            // The scene's events: the lever wakes the sickness, the bell makes it charge, the popped plug shows the way
+            lever.onTrigger.AddListener(sickness.Activate);
+            bell.onRing.AddListener(sickness.Charge);
+            plug.onPop.AddListener(guide.Begin);
+        });
+        AudioSource sicknessAudio = sickness.GetComponent<AudioSource>();
+
+        // The generator is switched off once: its lever turns, its light goes red
+        Interact(player, At(0));
+        Host.Run(1.1f);
+        Assert.Equal(Color.red, generator.light.color);
+        Assert.Same(generator.targetLightMaterial, generator.lightRenderer.sharedMaterial);
+        Assert.Equal("", Prompt);
+
+        // The lever is pulled once and wakes the roaming sickness, which screams; the bell makes it charge the player
+        Interact(player, At(1));
+        Assert.True(lever.isOn);
+        Host.Run(1.1f);
+        Assert.Equal(45f, Mathf.DeltaAngle(0f, lever.transform.GetChild(0).localEulerAngles.x), 0.5f);
+        Assert.Equal("", Prompt);
+        Assert.NotEmpty(sicknessAudio.oneShots);
+        Interact(player, At(6));
+        Assert.Equal("", Prompt);
+        Host.Run(3f);
+        Assert.InRange(Vector3.Distance(sickness.transform.position, player.transform.position), 0f, 5.1f);
+
+        // The plug is pulled until it pops; then the loophole guides lead the way, one after the other
+        LookAt(player, At(2));
+        for (int i = 0; i < 8; i++) Press(Keyboard.current.eKey);
+        Assert.Equal("", Prompt);
+        Host.Run(1.1f);
+        Assert.True(plug.plug == null);
+        Assert.True(guide.GetComponent<AudioSource>().isPlaying);
+        WalkTo(new Vector3(25f, 0f, 0f));
+        Host.Run(2.1f);
+        Assert.False(guide.GetComponent<AudioSource>().isPlaying);
+        Assert.True(guide.next.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(1f, guide.next.GetComponentInChildren<Light>().intensity, 0.05f);
+        player.Teleport(Vector3.zero, 0f);
+
+        // The oil lamp needs a match, and uses up the last one
+        Interact(player, At(4));
+        Assert.Equal("I don't have anything to light it with.", Said);
+        player.PickUp(GeneralPickup.PickupType.Match);
+        Press(Keyboard.current.eKey);
+        Assert.Equal("Damnit, that was my last match.", Said);
+        Assert.False(player.HasItem(GeneralPickup.PickupType.Match));
+        Host.Run(1.1f);
+        Assert.InRange(lamp.GetComponentInChildren<Light>().intensity, 1.5f, 2.5f);
+        Assert.Equal("", Prompt);
+
+        // The shower runs for a while
+        Interact(player, At(5));
+        Assert.True(shower.water.activeSelf && shower.audioSource.isPlaying);
+        Host.Run(5.5f);
+        Assert.False(shower.water.activeSelf || shower.audioSource.isPlaying);
+        Assert.Equal("Take a shower", Prompt);
+
+        // The judgement pedestal turns to its next state
+        Interact(player, At(7));
+        Assert.Equal(2, judgement.state);
+        Assert.True(judgement.IsInValidConfiguration());
+
+        // A hint is told once
+        Interact(player, new Vector3(0f, 2.6f, 1.5f));
+        Assert.Equal("Someone scratched a name here.", Said);
+        Assert.Null(Find<HintInteractable>());
+
+        // The glued plug: inspected, saved; the next one (after the area loads) is "another"
+        Interact(player, At(3));
+        Assert.Equal("What is this?", Said);
+        MapManager.Load("ElectroshockWard", false);
+        Host.Step();
+        Interact(Find<PlayerController>(), At(3));
+        Assert.Equal("Another plug!", Said);
+    }
 }
