@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -502,5 +503,61 @@ public class ObjectTests : GameTest
         Host.Step();
         Interact(Find<PlayerController>(), At(3));
         Assert.Equal("Another plug!", Said);
+    }
+
+    [Fact]
+    public void J21_Soup()
+    {
+        SpiceDistributer distributer = null;
+        BirthdayPatient patient = null;
+        ChefSauer sauer = null;
+        Fleischsuppe soup = null;
+        Load("Cafeteria", () =>
+        {
+            player = Base();
+            distributer = Add<SpiceDistributer>("Spices");
+            for (int i = 0; i < 6; i++)
+            {
+                SpicePickup spice = Obj<SpicePickup>(Vector3.forward * 30f, 0.3f);
+                (spice.spiceType, spice.pickupSFX) = ((SpicePickup.SpiceType)i, Clip("Spice"));
+                distributer.spices.Add(spice);
+                (i < 3 ? distributer.pantrySpawnpoints : distributer.freezerSpawnpoints).Add(Add<Transform>("Spawnpoint"));
+            }
+            for (int i = 0; i < 3; i++) (distributer.pantrySpawnpoints[i].position, distributer.freezerSpawnpoints[i].position) = (At(i), At(i + 4));
+            patient = distributer.birthdayPatient = Character<BirthdayPatient>("BirthdayPatient", new Vector3(0f, 0f, 10f));
+            patient.crown = new GameObject("Crown");
+            patient.sauer = sauer = Character<ChefSauer>("Sauer", new Vector3(-1.4f, 0f, 1.4f));
+            sauer.GetComponent<CharacterController>().center = Vector3.up;
+            (sauer.wheelsSFX, sauer.cookingSFX, sauer.steamClosedVFX, sauer.steamOpenVFX) = (Add<AudioSource>("Wheels"), Add<AudioSource>("Cooking"), Add<ParticleSystem>("Closed"), Add<ParticleSystem>("Open"));
+            (sauer.dontSeasonMeSFX, sauer.patrolPoints) = (Clips("DontSeasonMe"), new[] { Add<Transform>("Patrol") });
+            (sauer.backWheels, sauer.frontWheels) = (Add<Transform>("BackWheels", sauer.transform), Add<Transform>("FrontWheels", sauer.transform));
+            soup = Obj<Fleischsuppe>(At(3), 0.5f);
+            (soup.birthdayPatient, soup.toBackyard) = (patient, ScriptableObject.CreateInstance<SceneTransitionObject>());
+        });
+
+        // The spices are placed on the spawnpoints, half in the pantry (ahead and right), half in the freezer; the recipe
+        // takes three of them from both
+        SpicePickup[] spices = Object.FindObjectsOfType<SpicePickup>(), recipe = spices.Where(x => patient.recipe.Contains(x.spiceType)).ToArray();
+        Assert.Equal(6, spices.Select(x => x.transform.position).Distinct().Count(x => x.x + x.z > 1.9f || x.x + x.z < -1.9f));
+        Assert.Equal(3, recipe.Length);
+        Assert.Contains(recipe, x => x.transform.position.x + x.transform.position.z > 0f);
+        Assert.Contains(recipe, x => x.transform.position.x + x.transform.position.z < 0f);
+
+        // The player collects the recipe's spices and seasons the chef's soup with them
+        foreach (SpicePickup spice in recipe) Interact(player, spice.transform.position);
+        Assert.Equal(3, SpicePickup.collectedSpices.Count);
+        Assert.False(patient.IsSoupSeasoned());
+        LookAt(player, new Vector3(-1.4f, 1f, 1.4f));
+        Assert.Equal("Season the Fleischsuppe", Prompt);
+        Press(Keyboard.current.eKey);
+        Assert.Empty(SpicePickup.collectedSpices);
+        Assert.True(patient.IsSoupSeasoned());
+
+        // The soup knows it was seasoned right and saves it; the player passes out
+        Interact(player, At(3));
+        Assert.True(ProgressionManager.soupWasSeasoned);
+        Assert.Contains("SoupWasSeasoned\" type=\"System.Boolean\" value=\"True", System.IO.File.ReadAllText("Save/Progression.xml"));
+        Host.Run(4.5f);
+        Assert.Equal("Transition_Lore", ActiveScene);
     }
 }
