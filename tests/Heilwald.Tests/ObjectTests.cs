@@ -560,4 +560,127 @@ public class ObjectTests : GameTest
         Host.Run(4.5f);
         Assert.Equal("Transition_Lore", ActiveScene);
     }
+
+    static T Trigger<T>(float x, float z = 0f, float size = 2f) where T : Component
+    {
+        T trigger = Obj<T>(new Vector3(x, 1f, z), size);
+        trigger.GetComponent<BoxCollider>().isTrigger = true;
+        return trigger;
+    }
+
+    /// <summary>
+    /// The player arrives at a place (facing along the yaw); the triggers run and what they do shows
+    /// </summary>
+    void Enter(float x, float yaw = 90f, float z = 0f)
+    {
+        player.Teleport(new Vector3(x, 0f, z), yaw);
+        Host.Step();
+        Host.Step();
+    }
+
+    [Fact]
+    public void J22_Triggers()
+    {
+        Hauser hauser = null;
+        VoiceActingDialogueTrigger voice = null;
+        SmoothTeleportTrigger smooth = null;
+        LoopholeTrigger loophole = null;
+        WolframShower wolfram = null;
+        WolframCleaner cleaner = null;
+        SoapShowerTrigger soap = null;
+        Load("Bathhouse", () =>
+        {
+            player = Base();
+            // Wolfram runs from the player under the low pipe; the cleaner patrols over the soap place
+            wolfram = Character<WolframShower>("Wolfram", new Vector3(0f, 0f, -10f));
+            (wolfram.state, wolfram.patrolPoints, wolfram.gagSFX, wolfram.shreakSFX, wolfram.painSFX) = (WolframShower.States.Idling, new[] { Add<Transform>("Pool") }, Clips("Gag"), Clips("Shreak"), Clips("Pain"));
+            wolfram.patrolPoints[0].position = new Vector3(0f, 0f, -30f);
+            Trigger<PipeBonkTrigger>(0f, -20f, 4f).wolframShower = wolfram;
+            cleaner = Character<WolframCleaner>("Cleaner", new Vector3(-2f, 0f, 45f));
+            (cleaner.patrolPoints, cleaner.searchingSFX, cleaner.exitKey) = (new[] { Add<Transform>("Drain") }, Clips("Search"), new GameObject("ExitKey"));
+            cleaner.patrolPoints[0].position = new Vector3(-2f, 0f, -20f);
+            soap = Trigger<SoapShowerTrigger>(-2f, 0f, 1f);
+            (soap.soapOnGround, soap.bubbles, soap.bubblesSFX, soap.wolframCleaner) = (new GameObject("Soap"), Add<ParticleSystem>("Bubbles"), Add<AudioSource>("BubblesSFX"), cleaner);
+            soap.showers = new[] { Obj<Shower>(At(7), 0.5f) };
+            (soap.showers[0].audioSource, soap.showers[0].water, soap.showers[0].waterRenderer) = (soap.showers[0].GetComponent<AudioSource>(), new GameObject("Water"), Add<MeshRenderer>("WaterMesh"));
+            smooth = Obj<SmoothTeleportTrigger>(At(1), 0.5f);
+            (smooth.destination, smooth.fader, smooth.prompt) = (Add<Transform>("Destination"), Find<MapManager>().fader, "Climb Through");
+            smooth.destination.position = new Vector3(0f, 0f, 100f);
+            Trigger<PlayerMonologueTrigger>(10f).monologue = new[] { "Smells of chlorine." };
+            (Trigger<TeleportTrigger>(20f).offset, Find<TeleportTrigger>().isRetriggerable) = (Vector3.forward * 10f, true);
+            hauser = Character<Hauser>("Hauser", new Vector3(100f, 0f, 0f));
+            hauser.warpSFX = Clips("Warp");
+            voice = Trigger<VoiceActingDialogueTrigger>(70f);
+            (voice.interlocuter, voice.audioSource, voice.voiceActing) = (hauser, voice.GetComponent<AudioSource>(), ScriptableObject.CreateInstance<VoiceActingDialogue>());
+            (voice.voiceActing.voiceActing, voice.voiceActing.subtitles) = (Clip("HauserVoice", 4f), new() { new(0f, "Who's there?"), new(0.5f, "Show yourself!") });
+            Trigger<GameplayTrigger>(50f).commands = new[] { "LoadMap Attic" };
+            GameplayTrigger unload = Trigger<GameplayTrigger>(30f);
+            (unload.commands, unload.customCharacterTarget) = (new[] { "Save Progress", "UnloadMap Attic" }, hauser);
+            HauserTeleportTrigger warp = Trigger<HauserTeleportTrigger>(40f);
+            warp.destination = unload.transform;
+            loophole = Trigger<LoopholeTrigger>(-2f, 20f);
+            loophole.loopholePosition = Add<Transform>("Loophole");
+        });
+
+        // Wolfram bonks his head on the pipe; with the shower running, the soap bubbles and the cleaner slips on it
+        Host.Run(4f);
+        Assert.True(wolfram.hasBonked);
+        Interact(player, At(7));
+        LookAt(player, At(6));
+        Assert.Equal("", Prompt);
+        player.PickUp(GeneralPickup.PickupType.Key);
+        Host.Step();
+        Assert.Equal("Place Soap", Prompt);
+        Press(Keyboard.current.eKey);
+        Assert.True(soap.soapOnGround.activeSelf && soap.bubbles.isPlaying);
+        Assert.Equal("This should make the floor nice and slippery!", Said);
+        Host.Run(8f);
+        Assert.Equal(WolframCleaner.States.Dead, cleaner.state);
+        Assert.True(cleaner.exitKey.activeSelf);
+        Assert.Equal(1, ProgressionManager.loopholesUsed);
+
+        // Climbing through: the screen fades, the player is moved and can move again as it clears
+        Interact(player, At(1));
+        Host.Run(1.1f);
+        Assert.Equal(new Vector3(0f, 0f, 100f), player.transform.position);
+        Host.Run(3.2f);
+        Assert.True(smooth.fader.color.a <= 0f);
+
+        // A trigger fires once for the player; a retriggerable one again
+        Enter(10f);
+        Assert.Equal("Smells of chlorine.", Said);
+        Host.Run(3f);
+        Enter(0f);
+        Enter(10f);
+        Assert.Equal("", Said);
+        for (int i = 0; i < 2; i++)
+        {
+            Enter(20f);
+            Assert.Equal(new Vector3(20f, 0f, 10f), player.transform.position);
+        }
+
+        // Voice acting: the clip plays, its subtitles are timed from it and go on however far Hauser is
+        Enter(70f);
+        Assert.Equal("Who's there?", Said);
+        Assert.True(voice.audioSource.isPlaying);
+        Host.Run(2.1f);
+        Assert.Equal("Show yourself!", Said);
+
+        // Gameplay commands load a map; Hauser, warped behind the player's back, walks into the trigger that unloads it
+        Enter(50f);
+        Assert.True(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Attic").isLoaded);
+        Enter(40f, 270f);
+        Assert.Equal(Hauser.ProgressionStates.Chasing, hauser.progressionStates);
+        Assert.InRange(hauser.transform.position.x, 29f, 31f);
+        Host.Step();
+        Assert.False(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Attic").isLoaded);
+
+        // The loophole takes the player to the loophole map
+        Enter(-2f, 90f, 20f);
+        Assert.Equal(2, ProgressionManager.loopholesUsed);
+        Host.Run(2.1f);
+        Assert.Equal(loophole.loopholePosition.position, player.transform.position);
+        Assert.True(player.loopholeVFX.enabled && player.loopholeVFX.intensity >= 1f);
+        Assert.Equal("LoopholeMap", ActiveScene);
+    }
 }
