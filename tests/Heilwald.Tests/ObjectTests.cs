@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -9,33 +7,6 @@ using static GameScenes;
 public class ObjectTests : GameTest
 {
     PlayerController player;
-
-    public ObjectTests() => ResetStatics();
-
-    /// <summary>
-    /// GameTest.NewRun's TypeInitializer.Invoke is a no-op on .NET 10 (the statics stayed): clear them, call each .cctor
-    /// </summary>
-    static new void NewRun()
-    {
-        GameTest.NewRun();
-        ResetStatics();
-    }
-
-    static void ResetStatics()
-    {
-        foreach (System.Type type in typeof(Manager).Assembly.GetTypes().Where(x => !x.IsGenericTypeDefinition))
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? System.Activator.CreateInstance(field.FieldType) : null);
-            }
-            if (type.TypeInitializer == null) continue;
-            DynamicMethod cctor = new DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
-            cctor.GetILGenerator().Emit(OpCodes.Call, type.TypeInitializer);
-            cctor.GetILGenerator().Emit(OpCodes.Ret);
-            ((System.Action)cctor.CreateDelegate(typeof(System.Action)))();
-        }
-    }
 
     #region Builders
 
