@@ -93,7 +93,167 @@ public class NpcGeniusLociToDentalTests : GameTest
         Assert.True(loci.exitDoor.IsOpen);
     }
 
+    [Fact]
+    public void J32_PatientHallAndOldWard()
+    {
+        // The patient hall: Helene rushes between patients, too busy to talk
+        Load("PatientHall", PatientHall);
+        NurseHelene helene = Find<NurseHelene>();
+        PlayerController player = Find<PlayerController>();
+        DialogueManager dialogue = Find<DialogueManager>();
+        Host.Run(2f);
+        Assert.Equal("This is not a good time.", dialogue.textDisplay.text);
+        Assert.True(helene.speedParticles.isPlaying);
+
+        // The clock's bell: she thanks, sits down; walking away from her request cancels it, listening gives the keycard
+        DevConsole.Console.Execute("Solve");
+        Until(() => helene.progressionStates == NurseHelene.ProgressionStates.Sitting);
+        WalkTo(player, new Vector3(0f, 0f, 10f));
+        Interact(player, helene.transform.position + Vector3.up * .5f);
+        Assert.Equal("*Sigh*", dialogue.textDisplay.text);
+        WalkTo(player, new Vector3(0f, 0f, -5f));
+        Assert.Equal(NurseHelene.ProgressionStates.Sitting, helene.progressionStates);
+        WalkTo(player, new Vector3(0f, 0f, 10f));
+        Interact(player, helene.transform.position + Vector3.up * .5f);
+        Until(() => helene.key.activeSelf, 90f);
+        Interact(player, helene.key.transform.position);
+        Assert.True(ProgressionManager.HasKeycard(Keycard.KeycardType.Turquoise));
+        Until(() => helene.progressionStates == NurseHelene.ProgressionStates.GoingToPatient);
+
+        // The old ward: the iron lung takes the meds, flees, chases the player through the door and realises
+        Enter("OldWard", OldWard);
+        IronLung lung = Find<IronLung>();
+        IronLungArm arm = Find<IronLungArm>();
+        player = Find<PlayerController>();
+        dialogue = Find<DialogueManager>();
+        WalkTo(player, new Vector3(0f, 0f, 2f));
+        Until(() => lung.progressionStates == IronLung.ProgressionStates.GrabbingMeds);
+        lung.GrabMeds();
+        Assert.True(lung.medsInHand.activeSelf && !lung.medsOnTable.activeSelf);
+        lung.DoneGrabbing();
+        Host.Step();
+        Assert.Equal("What... is that?", dialogue.textDisplay.text);
+        Until(() => lung.progressionStates == IronLung.ProgressionStates.Waiting2);
+        WalkTo(player, new Vector3(0f, 0f, -5f));
+        Assert.Equal(brokenDoor, arm.doorRenderer.sharedMesh);
+        arm.End();
+        Until(() => lung.chaseDoor.IsOpen);
+        Assert.False(arm);
+        Until(() => lung.progressionStates == IronLung.ProgressionStates.Realizing);
+        Assert.True(lung.geniusLociDialogueTrigger.activeSelf);
+        Until(() => dialogue.textDisplay.text == "I...", 10f);
+        WalkTo(player, new Vector3(0f, 0f, lung.transform.position.z - 2.5f));
+        Interact(player, lung.medsInHand.transform.position);
+        Assert.True(ProgressionManager.playerHasMeds2);
+
+        // The meds are had: the iron lung is gone; with both meds Helene leads the player to the park
+        NewRun();
+        Load("OldWard", OldWard);
+        Assert.Null(Find<IronLung>());
+        Find<ProgressionManager>().ObtainMeds1();
+        Enter("PatientHall", PatientHall);
+        helene = Find<NurseHelene>();
+        player = Find<PlayerController>();
+        Assert.False(helene.officeKeys[0].activeSelf);
+        Until(() => helene.progressionStates == NurseHelene.ProgressionStates.Sitting);
+        WalkTo(player, new Vector3(0f, 0f, 10f));
+        Interact(player, helene.transform.position + Vector3.up * .5f);
+        Until(() => helene.progressionStates == NurseHelene.ProgressionStates.Waiting1, 60f);
+        WalkTo(player, helene.exit.position);
+        Until(() => ActiveScene == "Transition_Lore");
+        Assert.Equal("Park", SceneTransition.currentTransition.nextScene);
+    }
+
     #region Scene helpers
+
+    static readonly Mesh brokenDoor = new Mesh();
+
+    static void PatientHall()
+    {
+        Base();
+        NurseHelene helene = Character<NurseHelene>("Helene", new Vector3(0f, 0f, 3f));
+        helene.stoppingDistance = 1f;
+        helene.patrolPoints = new[] { Point(3f, 3f), Point(-3f, 3f) };
+        helene.speedParticles = Add<ParticleSystem>("SpeedParticles", helene.transform);
+        helene.chair = Point(0f, 12f);
+        helene.exit = Point(0f, -10f);
+        helene.sighSFX = Sfx();
+        helene.officeKeys = new[] { new GameObject("OfficeKey") };
+        helene.toPark = ScriptableObject.CreateInstance<SceneTransitionObject>();
+        helene.toPark.nextScene = "Park";
+        Keycard key = Add<Keycard>("Keycard");
+        key.transform.position = new Vector3(1f, 1f, 11f);
+        key.gameObject.AddComponent<BoxCollider>().size = Vector3.one * .5f;
+        key.keycardType = Keycard.KeycardType.Turquoise;
+        key.onPickUp.AddListener(helene.Encounter2);
+        key.gameObject.SetActive(false);
+        helene.key = key.gameObject;
+        Clock clock = Add<Clock>("Clock");
+        clock.gameObject.AddComponent<AudioSource>();
+        clock.shortPointer = Point(0f, 0f);
+        clock.longPointer = Point(0f, 0f);
+        clock.ticking = Sfx();
+        clock.bellSFX = Add<AudioSource>("Bell");
+    }
+
+    static void OldWard()
+    {
+        Base();
+        IronLung lung = Character<IronLung>("IronLung", new Vector3(0f, 0f, 30f));
+        lung.stoppingDistance = 1f;
+        lung.wheelsSFX = Add<AudioSource>("Wheels", lung.transform);
+        lung.tableLocation = Point(0f, 20f);
+        lung.medsOnTable = new GameObject("Meds");
+        GeneralPickup meds = Add<GeneralPickup>("MedsInHand", lung.transform);
+        meds.transform.localPosition = Vector3.up * 1.5f;
+        meds.gameObject.AddComponent<BoxCollider>().size = Vector3.one * .5f;
+        meds.onPickUp.AddListener(Find<ProgressionManager>().ObtainMeds2);
+        meds.gameObject.SetActive(false);
+        lung.medsInHand = meds.gameObject;
+        lung.leavingLocation = Point(0f, 40f);
+        lung.chaseStartPosition = Point(0f, 30f);
+        lung.chaseDoor = Door(new Vector3(0f, 0f, 10f), true);
+        lung.angrySFX = Sfx();
+        lung.geniusLociDialogueTrigger = new GameObject("GeniusLociTrigger");
+        lung.geniusLociDialogueTrigger.SetActive(false);
+        lung.triggers1 = Trigger(new Vector3(0f, 0f, 2f), lung.GoToTable).gameObject;
+        GameplayTrigger chase = Trigger(new Vector3(0f, 0f, -5f), lung.StartChase);
+        lung.triggers2 = chase.gameObject;
+        lung.triggers2.SetActive(false);
+        IronLungArm arm = Add<IronLungArm>("IronLungArm");
+        arm.gameObject.AddComponent<Animator>();
+        arm.doorRenderer = Add<MeshFilter>("DoorRenderer");
+        arm.brokenDoor = brokenDoor;
+        arm.glassVFX = Add<ParticleSystem>("GlassVFX");
+        arm.glassSFX = Add<AudioSource>("GlassSFX");
+        chase.unityEvent.AddListener(arm.Activate);
+    }
+
+    static Transform Point(float x, float z)
+    {
+        Transform point = new GameObject("Point").transform;
+        point.position = new Vector3(x, 0f, z);
+        return point;
+    }
+
+    /// <summary>
+    /// Loads the next area as the game does (MapManager, without the fade)
+    /// </summary>
+    static void Enter(string scene, Action build)
+    {
+        Host.Scenes[scene] = build;
+        MapManager.Load(scene, false);
+        Host.Step();
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds (at most the given seconds)
+    /// </summary>
+    static void Until(Func<bool> condition, float seconds = 30f)
+    {
+        for (float t = 0f; !condition() && t < seconds; t += 1f / 60f) Host.Step();
+        Assert.True(condition());
+    }
 
     static AudioClipCollectionObject Sfx()
     {
