@@ -7,6 +7,19 @@ using static GameScenes;
 
 public class NpcGeniusLociToDentalTests : GameTest
 {
+    /// <summary>
+    /// GameTest.NewRun's second run of the type initializers does nothing (.NET runs one once): what an earlier test left
+    /// in the statics these storylines read is cleared, as a restarted game has it
+    /// </summary>
+    public NpcGeniusLociToDentalTests() => Restart();
+
+    static void Restart()
+    {
+        NewRun();
+        Manager.ClearInstances();
+        ProgressionManager.playerHasMeds1 = ProgressionManager.playerHasMeds2 = ProgressionManager.fuckedRandolphDead = false;
+    }
+
     [Fact]
     public void J31_GeniusLoci()
     {
@@ -147,7 +160,7 @@ public class NpcGeniusLociToDentalTests : GameTest
         Assert.True(ProgressionManager.playerHasMeds2);
 
         // The meds are had: the iron lung is gone; with both meds Helene leads the player to the park
-        NewRun();
+        Restart();
         Load("OldWard", OldWard);
         Assert.Null(Find<IronLung>());
         Find<ProgressionManager>().ObtainMeds1();
