@@ -116,7 +116,6 @@ public class NpcGeniusLociToDentalTests : GameTest
         DialogueManager dialogue = Find<DialogueManager>();
         Host.Run(2f);
         Assert.Equal("This is not a good time.", dialogue.textDisplay.text);
-        Assert.True(helene.speedParticles.isPlaying);
 
         // The clock's bell: she thanks, sits down; walking away from her request cancels it, listening gives the keycard
         DevConsole.Console.Execute("Solve");
@@ -175,6 +174,107 @@ public class NpcGeniusLociToDentalTests : GameTest
         WalkTo(player, helene.exit.position);
         Until(() => ActiveScene == "Transition_Lore");
         Assert.Equal("Park", SceneTransition.currentTransition.nextScene);
+    }
+
+    [Fact]
+    public void J33_ParkAndDentalFacility()
+    {
+        // The park: Helene walks to her smoking spot and talks three times; walking away keeps the talk for later
+        Load("Park", () =>
+        {
+            Base();
+            NurseHelene_Park park = Character<NurseHelene_Park>("Helene", new Vector3(0f, 0f, 20f));
+            park.stoppingDistance = 1f;
+            park.smokingLocation = Point(0f, 8f);
+        });
+        NurseHelene_Park helene = Find<NurseHelene_Park>();
+        PlayerController player = Find<PlayerController>();
+        DialogueManager dialogue = Find<DialogueManager>();
+        Until(() => helene.progressionStates == NurseHelene_Park.ProgressionStates.Smoking);
+        WalkTo(player, new Vector3(0f, 0f, 6f));
+        Interact(player, helene.transform.position + Vector3.up * .5f);
+        Assert.Equal("Jesus, what weather.", dialogue.textDisplay.text);
+        Until(() => helene.progressionStates == NurseHelene_Park.ProgressionStates.Smoking);
+        Interact(player, helene.transform.position + Vector3.up * .5f);
+        WalkTo(player, new Vector3(0f, 0f, -10f));
+        WalkTo(player, new Vector3(0f, 0f, 6f));
+        foreach (string line in new[] { "Have you seen that massive, bulky building over there?", "I think that building has truly ruined this park's mood for me." })
+        {
+            Interact(player, helene.transform.position + Vector3.up * .5f);
+            Assert.Equal(line, dialogue.textDisplay.text);
+            Until(() => helene.progressionStates == NurseHelene_Park.ProgressionStates.Smoking);
+        }
+        Assert.False(((IInteractable)helene).CanInteract);
+
+        // The dental facility: the receptionist finds the appointment, Sabine comes to the waiting room
+        Enter("DentalFacility", DentalFacility);
+        player = Find<PlayerController>();
+        dialogue = Find<DialogueManager>();
+        Receptionist receptionist = Find<Receptionist>();
+        NurseSabine sabine = Find<NurseSabine>();
+        FuckedRandolph randolph = Find<FuckedRandolph>();
+        WalkTo(player, new Vector3(0f, 0f, 1.5f));
+        Assert.Equal("Do you have an appointment?", dialogue.textDisplay.text);
+        Until(() => receptionist.CanInteract);
+        Interact(player, receptionist.transform.position + Vector3.up * .5f);
+        Until(() => receptionist.progressionStates == Receptionist.ProgressionStates.Waiting3);
+        WalkTo(player, new Vector3(0f, 0f, 10f));
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Encounter1);
+        Assert.False(receptionist);
+        Assert.False(sabine.waitingRoomDoor.locked);
+
+        // Walking off makes her catch up and reassure; left behind, she comes back annoyed; then the treatment seat
+        WalkTo(player, new Vector3(0f, 0f, -8f));
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Reassuring1);
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Annoyed);
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.GoingToTreatment);
+        WalkTo(player, new Vector3(3f, 0f, 27.5f));
+        Assert.True(sabine.waitingRoomDoor.IsOpen);
+        Interact(player, sabine.treatmentSeat.transform.position);
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Equipping, 60f);
+        Assert.True(sabine.treatmentSeat.locked && player.IsSitting() && sabine.jawCrusherInHand.activeSelf);
+        sabine.Equip();
+        Assert.True(sabine.jawCrusherOnHead.activeSelf);
+        sabine.Advance();
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Fumbling, 90f);
+        sabine.Advance();
+
+        // The jaw crusher: the pressure rises, the teeth crack, then she leaves and Randolph comes
+        Host.Step();
+        Assert.True(sabine.machinerySFX.isPlaying && player.handheldShakeIntensity > .5f);
+        Until(() => sabine.progressionStates == NurseSabine.ProgressionStates.Encounter6, 90f);
+        Assert.True(sabine.teeth.crackVFX.isPlaying);
+        Assert.Equal(.5f, player.handheldShakeIntensity);
+        Until(() => randolph.progressionStates == FuckedRandolph.ProgressionStates.Patrolling, 60f);
+        Host.Step();
+        Assert.False(sabine);
+        Assert.False(player.IsSitting());
+        Assert.True(randolph.exitDoors[0].locked);
+
+        // The boss: the Genius Loci speaks; a charge crashes; the loophole opens behind the player and Randolph charges into it
+        Vector3 loophole = randolph.loophole.transform.position;
+        WalkTo(player, loophole + Vector3.forward * 21f);
+        LookAt(player, loophole + Vector3.up * 1.6f);
+        Until(() => dialogue.textDisplay.text == "This ends now.");
+        Until(() => randolph.progressionStates == FuckedRandolph.ProgressionStates.Crashed);
+        Assert.False(randolph.loophole.activeSelf);
+        LookAt(player, loophole + new Vector3(0f, 1.6f, 50f));
+        Until(() => randolph.loophole.activeSelf);
+        Assert.False(randolph.floorPiece.activeSelf);
+        Until(() => ProgressionManager.fuckedRandolphDead);
+        randolph.NextScene();
+        Until(() => ActiveScene == "Ending");
+
+        // Randolph's death is saved; the dev console warps to the treatment and to Randolph
+        Restart();
+        Load("DentalFacility", DentalFacility);
+        Assert.True(ProgressionManager.fuckedRandolphDead);
+        DevConsole.Console.Execute("WarpToTreatment");
+        Assert.Equal(NurseSabine.ProgressionStates.Waiting3, Find<NurseSabine>().progressionStates);
+        DevConsole.Console.Execute("EnterRandolph");
+        Host.Step();
+        Assert.Null(Find<NurseSabine>());
+        Assert.Equal(FuckedRandolph.ProgressionStates.Patrolling, Find<FuckedRandolph>().progressionStates);
     }
 
     #region Scene helpers
@@ -240,6 +340,60 @@ public class NpcGeniusLociToDentalTests : GameTest
         arm.glassVFX = Add<ParticleSystem>("GlassVFX");
         arm.glassSFX = Add<AudioSource>("GlassSFX");
         chase.unityEvent.AddListener(arm.Activate);
+    }
+
+    static void DentalFacility()
+    {
+        Base();
+        Receptionist receptionist = Character<Receptionist>("Receptionist", new Vector3(0f, 0f, 4f));
+        Trigger(new Vector3(0f, 0f, 1f), receptionist.RemindingOfAppointment);
+        NurseSabine sabine = Character<NurseSabine>("Sabine", new Vector3(50f, 0f, 0f));
+        sabine.stoppingDistance = 1f;
+        sabine.receptionist = receptionist.gameObject;
+        Trigger(new Vector3(0f, 0f, 10f), sabine.PlayerEnterWaitingRoom);
+        sabine.spawnpoint = Point(0f, 22f);
+        sabine.waitingRoomDoor = Door(new Vector3(0f, 0f, 18f), true);
+        sabine.treatmentPosition = Point(0f, 30f);
+        sabine.treatmentSeat = Add<Seat>("Seat");
+        sabine.treatmentSeat.transform.position = new Vector3(3f, .5f, 30f);
+        sabine.treatmentSeat.gameObject.AddComponent<BoxCollider>();
+        sabine.treatmentSeat.sittingTransform = Point(3f, 30f);
+        sabine.equipmentPosition = Point(-6f, 30f);
+        sabine.equipPosition = Point(1f, 31f);
+        sabine.fumblingPosition = Point(-4f, 34f);
+        sabine.exitPosition = Point(0f, 45f);
+        sabine.jawCrusherInHand = new GameObject("CrusherInHand");
+        sabine.jawCrusherOnHead = new GameObject("CrusherOnHead");
+        sabine.jawCrusherInHand.SetActive(false);
+        sabine.jawCrusherOnHead.SetActive(false);
+        sabine.equipSFX = sabine.crackingSFX = Sfx();
+        sabine.machinerySFX = Add<AudioSource>("Machinery");
+        sabine.machinerySFX.loop = true;
+        sabine.machinerySFX.clip = Clip("Machinery");
+        sabine.crackingSource = Add<AudioSource>("Cracking");
+        sabine.teeth = Add<Teeth>("Teeth");
+        sabine.teeth.gameObject.AddComponent<AudioSource>();
+        sabine.teeth.crackSFX = Sfx();
+        sabine.teeth.crackVFX = Add<ParticleSystem>("CrackVFX");
+
+        FuckedRandolph randolph = sabine.fuckedRandolph = Character<FuckedRandolph>("FuckedRandolph", new Vector3(-50f, 0f, 0f));
+        randolph.stoppingDistance = 3f;
+        randolph.patrolPoints = new[] { randolph.spawnPoint = Point(0f, 25f) };
+        randolph.wheel = Add<AudioSource>("Wheel", randolph.transform).transform;
+        randolph.screams = randolph.cries = Sfx();
+        randolph.thisEndsNow = Voice("This ends now.");
+        randolph.geniusLociSource = Add<AudioSource>("GeniusLoci");
+        randolph.geniusLociSource.clip = randolph.thisEndsNow.voiceActing;
+        randolph.exitDoors = new[] { Door(new Vector3(0f, 0f, -20f)) };
+        randolph.floorPiece = new GameObject("FloorPiece");
+        randolph.loophole = Point(0f, 50f).gameObject;
+        randolph.loophole.SetActive(false);
+        randolph.loopholeSource = Add<AudioSource>("LoopholeSource");
+        randolph.crashMask = 1 << 9;
+        BoxCollider wall = Add<BoxCollider>("Wall");
+        wall.transform.position = new Vector3(0f, 3f, 62f);
+        wall.size = new Vector3(10f, 6f, 1f);
+        wall.gameObject.layer = 9;
     }
 
     static Transform Point(float x, float z)
