@@ -1,0 +1,148 @@
+using System;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class NpcOfficeToCafeteriaTests : GameTest
+{
+    [Fact]
+    public void J24_Office()
+    {
+        // The Intro timeline fires Randolph's lines one by one; each runs out (his voice stops), then OfficeArea loads
+        Host.Scenes["OfficeArea"] = Office;
+        Load("Intro");
+        RandolphIntro intro = Find<RandolphIntro>();
+        DialogueManager dialogue = Find<DialogueManager>();
+        foreach (string line in intro.lines)
+        {
+            intro.NextLine();
+            Host.Step();
+            Assert.Equal(("Randolph", line), (dialogue.nameDisplay.text, dialogue.textDisplay.text));
+            Host.Run(DialogueManager.CalculateReadTime(line) + .1f);
+            Assert.False(intro.GetComponent<AudioSource>().isPlaying);
+        }
+        intro.NextScene();
+        RunUntil(() => ActiveScene == "OfficeArea");
+
+        // He meets the player, leads him to his office, threatens the liver and catches him
+        Randolph randolph = Find<Randolph>();
+        PlayerController player = Find<PlayerController>();
+        dialogue = Find<DialogueManager>();
+        WalkTo(player, randolph.transform.position, 4f);
+        Assert.Equal(Randolph.ProgressionStates.Encountering1, randolph.progressionStates);
+        RunUntil(() => randolph.progressionStates == Randolph.ProgressionStates.InOfficeLiver);
+        Assert.True(Vector3.Distance(randolph.transform.position, randolph.officeLocation.position) <= 1f);
+        Host.Step();
+        Assert.Equal("I'm now going to remove your liver!", dialogue.textDisplay.text);
+        RunUntil(() => randolph.progressionStates == Randolph.ProgressionStates.Overwhelm_Liver);
+        Assert.True(randolph.liverSyringe.activeSelf);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Overwhelmed_01"));
+        randolph.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Equal("Sickroom", SceneTransition.currentTransition.nextScene);
+
+        // Walking off twice: he chases, talks again, then catches for the psyche syringe and the prison
+        Load("OfficeArea");
+        randolph = Find<Randolph>();
+        player = Find<PlayerController>();
+        WalkTo(player, randolph.transform.position, 4f);
+        WalkTo(player, new Vector3(0f, 0f, -30f), 0f, 3.5f);
+        Assert.Equal(Randolph.States.Chasing, randolph.state);
+        RunUntil(() => randolph.progressionStates == Randolph.ProgressionStates.Encountering2);
+        WalkTo(player, new Vector3(0f, 0f, -60f), 0f, 3.5f);
+        RunUntil(() => randolph.progressionStates == Randolph.ProgressionStates.Overwhelm_Psyche);
+        Assert.True(randolph.psycheSyringe.activeSelf);
+        randolph.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Equal("Prison", SceneTransition.currentTransition.nextScene);
+
+        // The anesthetics stun him and drop the keycard
+        Load("OfficeArea");
+        randolph = Find<Randolph>();
+        player = Find<PlayerController>();
+        player.PickUp(GeneralPickup.PickupType.Anesthetics);
+        WalkTo(player, randolph.transform.position, 2f);
+        Interact(player, randolph.transform.position + Vector3.up * .5f);
+        Assert.Equal(Randolph.ProgressionStates.Stunned, randolph.progressionStates);
+        Assert.True(randolph.keycard.activeSelf);
+        Assert.False(player.HasItem(GeneralPickup.PickupType.Anesthetics));
+        Assert.Equal(string.Empty, dialogue.textDisplay.text);
+    }
+
+    #region Scenes
+
+    static void Office()
+    {
+        GameScenes.Base();
+        Randolph randolph = Npc<Randolph>(new Vector3(0f, 0f, 10f));
+        randolph.officeLocation = Point(6f, 12f);
+        randolph.patrolPoints = new[] { Point(0f, 20f) };
+        randolph.liverSyringe = Hidden("LiverSyringe");
+        randolph.psycheSyringe = Hidden("PsycheSyringe");
+        randolph.keycard = Hidden("Keycard");
+        randolph.toSickroom = To("Sickroom");
+        randolph.toPrison = To("Prison");
+    }
+
+    #endregion
+
+    #region Helpers
+
+    static T Npc<T>(Vector3 position) where T : NPC
+    {
+        T npc = GameScenes.Character<T>(typeof(T).Name, position);
+        npc.npcName = typeof(T).Name;
+        npc.viewMask = ~0;
+        npc.stoppingDistance = 1f;
+        return npc;
+    }
+
+    static Transform Point(float x, float z, Transform parent = null)
+    {
+        Transform point = new GameObject("Point").transform;
+        point.SetParent(parent, false);
+        point.position = new Vector3(x, 0f, z);
+        return point;
+    }
+
+    static GameObject Hidden(string name)
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        return gameObject;
+    }
+
+    static SceneTransitionObject To(string scene)
+    {
+        SceneTransitionObject transition = ScriptableObject.CreateInstance<SceneTransitionObject>();
+        transition.nextScene = scene;
+        return transition;
+    }
+
+    static AudioClipCollectionObject Clips()
+    {
+        AudioClipCollectionObject clips = ScriptableObject.CreateInstance<AudioClipCollectionObject>();
+        clips.clips = new[] { GameScenes.Clip("Clip") };
+        return clips;
+    }
+
+    /// <summary>
+    /// Turns to the point and holds W until the player is that close to it (or the time is up)
+    /// </summary>
+    static void WalkTo(PlayerController player, Vector3 point, float within, float seconds = 20f)
+    {
+        LookAt(player, point + Vector3.up * 1.6f);
+        Keyboard.current.wKey.Press();
+        RunUntil(() => Vector3.Distance(player.transform.position, point) <= within, seconds, false);
+        Keyboard.current.wKey.Release();
+        Host.Step();
+    }
+
+    static void RunUntil(Func<bool> condition, float seconds = 60f, bool mustHappen = true)
+    {
+        for (float t = 0f; t < seconds && !condition(); t += 1f / 60f) Host.Step();
+        if (mustHappen) Assert.True(condition());
+    }
+
+    #endregion
+}
