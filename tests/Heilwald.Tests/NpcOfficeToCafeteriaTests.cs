@@ -69,6 +69,63 @@ public class NpcOfficeToCafeteriaTests : GameTest
         Assert.Equal(string.Empty, dialogue.textDisplay.text);
     }
 
+    [Fact]
+    public void J25_Sickward()
+    {
+        // The patient crawls up, locks the area, talks, goes to the toilet and asks for water; the player walks off
+        Load("Sickward", Sickward);
+        ToiletPatient patient = Find<ToiletPatient>();
+        NurseHeideltraut nurse = patient.nurse;
+        PlayerController player = Find<PlayerController>();
+        patient.ApproachPlayer();
+        Assert.True(patient.areaDoors[0].locked);
+        RunUntil(() => patient.progressionStates == ToiletPatient.ProgressionStates.WaitingByToilet);
+        WalkTo(player, patient.transform.position, 5f);
+        Assert.Equal(ToiletPatient.ProgressionStates.Encounter2, patient.progressionStates);
+        WalkTo(player, new Vector3(0f, 0f, -30f), 0f, 3.5f);
+
+        // He calls Nurse Heideltraut, who searches, chases and catches the player at her catch position
+        Assert.False(patient.areaDoors[0].locked);
+        RunUntil(() => nurse.state == NurseHeideltraut.States.Chasing);
+        RunUntil(() => nurse.progressionStates == NurseHeideltraut.ProgressionStates.Catch);
+        Assert.Equal(nurse.catchPosition.position, player.transform.position);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("HeideltrautCatch"));
+        nurse.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Same(nurse.toCafeteria, SceneTransition.currentTransition);
+
+        // Again: the player fetches the glass that appeared at a spawn point and gives it to him
+        Load("Sickward");
+        patient = Find<ToiletPatient>();
+        nurse = patient.nurse;
+        player = Find<PlayerController>();
+        patient.ApproachPlayer();
+        RunUntil(() => patient.progressionStates == ToiletPatient.ProgressionStates.WaitingByToilet);
+        WalkTo(player, patient.transform.position, 5f);
+        RunUntil(() => patient.glassOfWater.activeSelf);
+        Assert.Equal(patient.waterSpawnpoints[0].position, patient.glassOfWater.transform.position);
+        WalkTo(player, patient.glassOfWater.transform.position, 1f);
+        Interact(player, patient.glassOfWater.transform.position);
+        Assert.True(player.HasItem(GeneralPickup.PickupType.GlassOfWater));
+        WalkTo(player, patient.transform.position, 2f);
+        Interact(player, patient.transform.position + Vector3.up * .5f);
+        Assert.True(ProgressionManager.toiletPatientHasWater);
+        Assert.Contains("\"HasWater\" type=\"System.Boolean\" value=\"True\"", System.IO.File.ReadAllText("Save/Progression.xml"));
+        Assert.True(patient.bell.activeSelf);
+        WalkTo(player, patient.bell.transform.position, 2f);
+        Interact(player, patient.bell.transform.position);
+        Assert.True(nurse.bellRung);
+        RunUntil(() => patient == null);
+
+        // With the crowbar, she comes from the exit and the catch sends the player to the electroshock ward
+        player.PickUp(GeneralPickup.PickupType.Crowbar);
+        nurse.ExitSpawn();
+        RunUntil(() => nurse.progressionStates == NurseHeideltraut.ProgressionStates.Catch);
+        nurse.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Same(nurse.toElectroshockWard, SceneTransition.currentTransition);
+    }
+
     #region Scenes
 
     static void Office()
@@ -84,6 +141,32 @@ public class NpcOfficeToCafeteriaTests : GameTest
         randolph.toPrison = To("Prison");
     }
 
+    static void Sickward()
+    {
+        GameScenes.Base();
+        NurseHeideltraut nurse = Npc<NurseHeideltraut>(new Vector3(0f, 0f, -80f));
+        nurse.spawnpoint = Point(0f, -40f);
+        nurse.exitSpawnpoint = Point(0f, 30f);
+        nurse.catchPosition = Point(3f, 3f);
+        nurse.patrolPoints = new[] { Point(0f, 0f) };
+        (nurse.toCafeteria, nurse.toCafeteriaBell, nurse.toElectroshockWard) = (To("Cafeteria"), To("Cafeteria"), To("ElectroshockWard"));
+
+        ToiletPatient patient = Npc<ToiletPatient>(new Vector3(0f, 0f, 8f));
+        patient.nurse = nurse;
+        patient.toiletLocation = Point(0f, 20f);
+        patient.glassOfWater = Item<GeneralPickup>("GlassOfWater").gameObject;
+        patient.glassOfWater.GetComponent<GeneralPickup>().pickupType = GeneralPickup.PickupType.GlassOfWater;
+        patient.waterSpawnpoints = new[] { Point(-6f, 12f) };
+        patient.areaDoors = new[] { Item<Door>("AreaDoor") };
+        patient.areaDoors[0].doorOpening = Clips();
+        patient.toiletSFX = GameScenes.Add<AudioSource>("Toilet");
+        Bell bell = Item<Bell>("Bell");
+        bell.transform.position = new Vector3(3f, 1f, 14f);
+        bell.onRing.AddListener(nurse.BellRung);
+        patient.bell = bell.gameObject;
+        patient.bell.SetActive(false);
+    }
+
     #endregion
 
     #region Helpers
@@ -95,6 +178,17 @@ public class NpcOfficeToCafeteriaTests : GameTest
         npc.viewMask = ~0;
         npc.stoppingDistance = 1f;
         return npc;
+    }
+
+    /// <summary>
+    /// An object with the collider that the player's view hits and an audio source
+    /// </summary>
+    static T Item<T>(string name) where T : Component
+    {
+        T item = GameScenes.Add<T>(name);
+        item.gameObject.AddComponent<BoxCollider>();
+        item.gameObject.AddComponent<AudioSource>();
+        return item;
     }
 
     static Transform Point(float x, float z, Transform parent = null)
