@@ -126,6 +126,61 @@ public class NpcOfficeToCafeteriaTests : GameTest
         Assert.Same(nurse.toElectroshockWard, SceneTransition.currentTransition);
     }
 
+    [Fact]
+    public void J26_ElectroshockWard()
+    {
+        // The waiting room: Anne enters, talks, goes to the lab; the player sneaks after her and is caught
+        NurseAnne anne = ElectroshockWard(NurseAnne.ProgressionStates.FumblingInLab);
+        PlayerController player = Find<PlayerController>();
+        WalkTo(player, anne.transform.position, 3f);
+        RunUntil(() => anne.progressionStates == NurseAnne.ProgressionStates.Overwhelm_Lab);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("AnneCatch"));
+        anne.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Same(anne.toPrison, SceneTransition.currentTransition);
+
+        // The player waits: she picks him up, leads him to the treatment room, he sits down for the briefing and the therapy
+        anne = ToTreatment(false);
+        Assert.True(anne.treatmentRoomSeats[0].locked);
+        RunUntil(() => Find<PlayerController>().handheldShakeIntensity == 20f);
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Same(anne.toSickroom, SceneTransition.currentTransition);
+
+        // A generator switched off: she questions it, goes to the generators and dies there, the yellow keycard shows
+        anne = ToTreatment(true);
+        RunUntil(() => anne.progressionStates == NurseAnne.ProgressionStates.Questioning);
+        RunUntil(() => anne.progressionStates == NurseAnne.ProgressionStates.Dead);
+        Assert.False(anne.generatorDoor.locked);
+        Assert.True(anne.yellowKeycard.activeSelf);
+        Assert.False(anne.treatmentRoomSeats[0].locked);
+        RunUntil(() => Find<DialogueManager>().textDisplay.text == "What the hell just happened?", 5f);
+    }
+
+    /// <summary>
+    /// Loads the ward, lets the scene's trigger call WaitForEnter and runs until Anne reaches the state
+    /// </summary>
+    static NurseAnne ElectroshockWard(NurseAnne.ProgressionStates state, bool generatorOff = false)
+    {
+        Load("ElectroshockWard", ElectroshockWard);
+        NurseAnne anne = Find<NurseAnne>();
+        if (generatorOff) Interact(Find<PlayerController>(), anne.generators[0].transform.position);
+        anne.WaitForEnter();
+        RunUntil(() => anne.progressionStates == NurseAnne.ProgressionStates.Encountering1);
+        RunUntil(() => anne.progressionStates == state, 120f);
+        return anne;
+    }
+
+    static NurseAnne ToTreatment(bool generatorOff)
+    {
+        NurseAnne anne = ElectroshockWard(NurseAnne.ProgressionStates.Encountering3, generatorOff);
+        PlayerController player = Find<PlayerController>();
+        Seat seat = anne.treatmentRoomSeats[0];
+        WalkTo(player, seat.transform.position, 1.5f);
+        Interact(player, seat.transform.position);
+        RunUntil(() => anne.progressionStates == NurseAnne.ProgressionStates.Briefing);
+        return anne;
+    }
+
     #region Scenes
 
     static void Office()
@@ -167,6 +222,33 @@ public class NpcOfficeToCafeteriaTests : GameTest
         patient.bell.SetActive(false);
     }
 
+    static void ElectroshockWard()
+    {
+        GameScenes.Base();
+        NurseAnne anne = Npc<NurseAnne>(new Vector3(0f, 0f, 20f));
+        (anne.leftTaser, anne.rightTaser, anne.bodySparksVFX, anne.playerTaseVFX) = (Vfx(), Vfx(), Vfx(), Vfx());
+        (anne.taserSFX, anne.moans) = (Clips(), Clips());
+        anne.fumblingSource = GameScenes.Add<AudioSource>("Fumbling");
+        anne.labPatrolPoints = new[] { Point(0f, 60f) };
+        anne.treatmentRoomPosition = Point(6f, 6f);
+        anne.primaryTreatmentRoomDoor = Item<Door>("TreatmentRoomDoor");
+        Seat seat = Item<Seat>("Seat");
+        seat.transform.position = new Vector3(4f, 0f, 2f);
+        seat.sittingTransform = seat.transform;
+        anne.treatmentRoomSeats = new[] { seat };
+        anne.treatmentRoomFumblePositions = new[] { Point(8f, 8f) };
+        Generator generator = Item<Generator>("Generator");
+        generator.transform.position = new Vector3(0f, 1f, -2f);
+        (generator.lever, generator.leverInterpolation) = (generator.transform, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+        (generator.light, generator.lightRenderer) = (generator.gameObject.AddComponent<Light>(), generator.gameObject.AddComponent<MeshRenderer>());
+        anne.generators = new System.Collections.Generic.List<Generator> { generator };
+        anne.generatorPosition = Point(0f, -20f);
+        anne.generatorDoor = Item<Door>("GeneratorDoor");
+        anne.generatorDoor.locked = true;
+        anne.yellowKeycard = Hidden("YellowKeycard");
+        (anne.toPrison, anne.toSickroom) = (To("Prison"), To("Sickroom"));
+    }
+
     #endregion
 
     #region Helpers
@@ -190,6 +272,8 @@ public class NpcOfficeToCafeteriaTests : GameTest
         item.gameObject.AddComponent<AudioSource>();
         return item;
     }
+
+    static ParticleSystem Vfx() => GameScenes.Add<ParticleSystem>("VFX");
 
     static Transform Point(float x, float z, Transform parent = null)
     {
