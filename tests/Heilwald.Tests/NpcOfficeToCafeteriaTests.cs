@@ -5,6 +5,13 @@ using Xunit;
 
 public class NpcOfficeToCafeteriaTests : GameTest
 {
+    // NewRun's type initializers run only once in .NET: the last test's managers and saved flags would stay
+    public NpcOfficeToCafeteriaTests()
+    {
+        Manager.ClearInstances();
+        ProgressionManager.toiletPatientHasWater = ProgressionManager.soupWasSeasoned = ProgressionManager.dokhuHasCrown = false;
+    }
+
     [Fact]
     public void J24_Office()
     {
@@ -66,7 +73,7 @@ public class NpcOfficeToCafeteriaTests : GameTest
         Assert.Equal(Randolph.ProgressionStates.Stunned, randolph.progressionStates);
         Assert.True(randolph.keycard.activeSelf);
         Assert.False(player.HasItem(GeneralPickup.PickupType.Anesthetics));
-        Assert.Equal(string.Empty, dialogue.textDisplay.text);
+        Assert.Equal(string.Empty, Find<DialogueManager>().textDisplay.text);
     }
 
     [Fact]
@@ -181,6 +188,93 @@ public class NpcOfficeToCafeteriaTests : GameTest
         return anne;
     }
 
+    [Fact]
+    public void J27_Cafeteria()
+    {
+        // Sauer rolls in and waits in the freezer; the player turns down the birthday wish and is caught in the kitchen
+        (ChefSauer sauer, BirthdayPatient patient, PlayerController player) = VisitCafeteria();
+        Ask(player, patient, BirthdayPatient.ProgressionStates.Encounter2);
+        WalkTo(player, new Vector3(0f, 0f, 30f), 0f, 4f);
+        Assert.Equal(BirthdayPatient.ProgressionStates.Waiting2_Depressed, patient.progressionStates);
+        WalkTo(player, patient.transform.position, 2.5f);
+        Ask(player, patient, BirthdayPatient.ProgressionStates.WaitingForSoup);
+        Assert.Equal("Sad Birthday Patient", patient.npcName);
+        WalkTo(player, new Vector3(0f, 0f, 32f), 1f);
+        sauer.StartPatrolling();
+        WalkTo(player, new Vector3(0f, 0f, 70f), 0f, 1f);
+        RunUntil(() => sauer.progressionStates == ChefSauer.ProgressionStates.Overwhelming);
+        Assert.True(player.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("SauerCatch"));
+        sauer.NextScene();
+        RunUntil(() => ActiveScene == "Transition_Lore");
+        Assert.Same(sauer.toSickroom, SceneTransition.currentTransition);
+
+        // The recipe: the player takes its spices, seasons Sauer from behind, sits down and is served at each point
+        (sauer, patient, player) = VisitCafeteria();
+        ProgressionManager.dokhuHasCrown = true;
+        Ask(player, patient, BirthdayPatient.ProgressionStates.WaitingForSeasoning);
+        foreach (SpicePickup spice in UnityEngine.Object.FindObjectsOfType<SpicePickup>())
+        {
+            if (Array.IndexOf(patient.recipe, spice.spiceType) < 0) continue;
+            WalkTo(player, spice.transform.position, 1f);
+            Interact(player, spice.transform.position);
+        }
+        WalkTo(player, sauer.transform.position, 2f);
+        Interact(player, sauer.transform.position + Vector3.up * .5f);
+        Assert.True(patient.IsSoupSeasoned());
+        Sit(player, patient.playerChair);
+        foreach (Transform point in sauer.servingPoints)
+        {
+            RunUntil(() => sauer.progressionStates == ChefSauer.ProgressionStates.Serving);
+            sauer.PlaceSoup();
+            Assert.True(point.GetChild(0).gameObject.activeSelf);
+            Host.Run(2.1f);
+        }
+        Assert.Equal(ChefSauer.ProgressionStates.GoingBackToKitchen, sauer.progressionStates);
+        Interact(player, sauer.servingPoints[0].GetChild(0).position);
+        Assert.True(ProgressionManager.soupWasSeasoned);
+        RunUntil(() => ActiveScene == "Transition_Lore");
+
+        // Next time, with soup and crown done, sitting down for the soup unlocks BIRTHDAY_BOYS
+        (sauer, patient, player) = VisitCafeteria();
+        Assert.False(patient.crown.activeSelf);
+        Ask(player, patient, BirthdayPatient.ProgressionStates.WaitingForSeasoning);
+        Sit(player, patient.playerChair);
+        Assert.True(Steamworks.SteamUserStats.GetAchievement("BIRTHDAY_BOYS", out bool achieved) && achieved);
+    }
+
+    /// <summary>
+    /// Loads the cafeteria, Sauer rolls in (the scene's trigger), warps to the freezer and the player's line runs out
+    /// </summary>
+    static (ChefSauer, BirthdayPatient, PlayerController) VisitCafeteria()
+    {
+        Load("Cafeteria", Cafeteria);
+        ChefSauer sauer = Find<ChefSauer>();
+        sauer.RollToCafeteria();
+        RunUntil(() => sauer.progressionStates == ChefSauer.ProgressionStates.Waiting2 && Find<DialogueManager>().textDisplay.text == "What the fuck?");
+        Host.Run(2.5f);
+        return (sauer, Find<BirthdayPatient>(), Find<PlayerController>());
+    }
+
+    /// <summary>
+    /// Talks to the birthday patient (the recipe the second time) until he reaches the state
+    /// </summary>
+    static void Ask(PlayerController player, BirthdayPatient patient, BirthdayPatient.ProgressionStates state)
+    {
+        while (patient.progressionStates != state)
+        {
+            Interact(player, patient.transform.position + Vector3.up * .5f);
+            RunUntil(() => patient.progressionStates == state || ((IInteractable)patient).CanInteract);
+        }
+    }
+
+    static void Sit(PlayerController player, Seat seat)
+    {
+        WalkTo(player, seat.transform.position, 1.5f);
+        Interact(player, seat.transform.position);
+        RunUntil(() => player.IsSitting());
+        Host.Step();
+    }
+
     #region Scenes
 
     static void Office()
@@ -189,20 +283,15 @@ public class NpcOfficeToCafeteriaTests : GameTest
         Randolph randolph = Npc<Randolph>(new Vector3(0f, 0f, 10f));
         randolph.officeLocation = Point(6f, 12f);
         randolph.patrolPoints = new[] { Point(0f, 20f) };
-        randolph.liverSyringe = Hidden("LiverSyringe");
-        randolph.psycheSyringe = Hidden("PsycheSyringe");
-        randolph.keycard = Hidden("Keycard");
-        randolph.toSickroom = To("Sickroom");
-        randolph.toPrison = To("Prison");
+        (randolph.liverSyringe, randolph.psycheSyringe, randolph.keycard) = (Hidden("LiverSyringe"), Hidden("PsycheSyringe"), Hidden("Keycard"));
+        (randolph.toSickroom, randolph.toPrison) = (To("Sickroom"), To("Prison"));
     }
 
     static void Sickward()
     {
         GameScenes.Base();
         NurseHeideltraut nurse = Npc<NurseHeideltraut>(new Vector3(0f, 0f, -80f));
-        nurse.spawnpoint = Point(0f, -40f);
-        nurse.exitSpawnpoint = Point(0f, 30f);
-        nurse.catchPosition = Point(3f, 3f);
+        (nurse.spawnpoint, nurse.exitSpawnpoint, nurse.catchPosition) = (Point(0f, -40f), Point(0f, 30f), Point(3f, 3f));
         nurse.patrolPoints = new[] { Point(0f, 0f) };
         (nurse.toCafeteria, nurse.toCafeteriaBell, nurse.toElectroshockWard) = (To("Cafeteria"), To("Cafeteria"), To("ElectroshockWard"));
 
@@ -249,6 +338,46 @@ public class NpcOfficeToCafeteriaTests : GameTest
         (anne.toPrison, anne.toSickroom) = (To("Prison"), To("Sickroom"));
     }
 
+    static void Cafeteria()
+    {
+        GameScenes.Base();
+        ChefSauer sauer = Npc<ChefSauer>(new Vector3(0f, 0f, 50f));
+        (sauer.backWheels, sauer.frontWheels) = (new GameObject("BackWheels").transform, new GameObject("FrontWheels").transform);
+        (sauer.cafeteriaDestination, sauer.freezerSpawnpoint) = (Point(0f, 60f), Point(0f, 40f));
+        (sauer.wheelsSFX, sauer.cookingSFX) = (GameScenes.Add<AudioSource>("Wheels"), GameScenes.Add<AudioSource>("Cooking"));
+        (sauer.steamClosedVFX, sauer.steamOpenVFX) = (Vfx(), Vfx());
+        (sauer.placeSoupSFX, sauer.dontSeasonMeSFX, sauer.getOutSFX, sauer.serveSFX, sauer.screamSFX, sauer.screamInPotSFX) = (Clips(), Clips(), Clips(), Clips(), Clips(), Clips());
+        sauer.soupInHand = Hidden("SoupInHand");
+        sauer.patrolPoints = new[] { Point(0f, 70f) };
+        sauer.toSickroom = To("Sickroom");
+
+        BirthdayPatient patient = Npc<BirthdayPatient>(new Vector3(1.5f, 0f, 1.5f));
+        patient.sauer = sauer;
+        patient.crown = new GameObject("Crown");
+        patient.playerChair = sauer.playerChair = Item<Seat>("Chair");
+        patient.playerChair.transform.position = new Vector3(-1.5f, 0f, 1.5f);
+        patient.playerChair.sittingTransform = patient.playerChair.transform;
+        sauer.servingPoints = new[] { Point(-1.5f, 4f), Point(1.5f, 4f) };
+        foreach (Transform point in sauer.servingPoints)
+        {
+            Fleischsuppe soup = Item<Fleischsuppe>("Fleischsuppe");
+            (soup.birthdayPatient, soup.toBackyard) = (patient, To("Backyard"));
+            soup.transform.SetParent(point, false);
+            soup.gameObject.SetActive(false);
+        }
+
+        SpiceDistributer distributer = GameScenes.Add<SpiceDistributer>("SpiceDistributer");
+        distributer.birthdayPatient = patient;
+        distributer.pantrySpawnpoints = new System.Collections.Generic.List<Transform> { Point(-4f, 20f), Point(-4f, 24f) };
+        distributer.freezerSpawnpoints = new System.Collections.Generic.List<Transform> { Point(4f, 30f), Point(4f, 34f) };
+        for (int i = 0; i < 4; i++)
+        {
+            SpicePickup spice = Item<SpicePickup>("Spice");
+            spice.spiceType = (SpicePickup.SpiceType)i;
+            distributer.spices.Add(spice);
+        }
+    }
+
     #endregion
 
     #region Helpers
@@ -275,10 +404,9 @@ public class NpcOfficeToCafeteriaTests : GameTest
 
     static ParticleSystem Vfx() => GameScenes.Add<ParticleSystem>("VFX");
 
-    static Transform Point(float x, float z, Transform parent = null)
+    static Transform Point(float x, float z)
     {
         Transform point = new GameObject("Point").transform;
-        point.SetParent(parent, false);
         point.position = new Vector3(x, 0f, z);
         return point;
     }
