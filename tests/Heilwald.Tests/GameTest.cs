@@ -57,6 +57,7 @@ public abstract class GameTest : IDisposable
     protected static void Load(string scene, Action build = null)
     {
         if (build != null) Host.Scenes[scene] = build;
+        Manager.ClearInstances();
         SceneManager.LoadScene(scene);
         Host.Step();
     }

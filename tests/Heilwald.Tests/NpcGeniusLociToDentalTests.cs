@@ -9,17 +9,6 @@ using S = NurseSabine.ProgressionStates;
 
 public class NpcGeniusLociToDentalTests : GameTest
 {
-    // GameTest.NewRun's second run of the type initializers does nothing (.NET runs one once): what an earlier
-    // test left in the statics these storylines read is cleared, as a restarted game has it
-    public NpcGeniusLociToDentalTests() => Restart();
-
-    static void Restart()
-    {
-        NewRun();
-        Manager.ClearInstances();
-        ProgressionManager.playerHasMeds1 = ProgressionManager.playerHasMeds2 = ProgressionManager.fuckedRandolphDead = false;
-    }
-
     [Fact]
     public void J31_GeniusLoci()
     {
@@ -155,7 +144,7 @@ public class NpcGeniusLociToDentalTests : GameTest
         Assert.True(ProgressionManager.playerHasMeds2);
 
         // The meds are had: the iron lung is gone; with both meds Helene leads the player to the park
-        Restart();
+        NewRun();
         Load("OldWard", OldWard);
         Assert.Null(Find<IronLung>());
         Find<ProgressionManager>().ObtainMeds1();
@@ -262,7 +251,7 @@ public class NpcGeniusLociToDentalTests : GameTest
         Until(() => ActiveScene == "Ending");
 
         // Randolph's death is saved; the dev console warps to the treatment and to Randolph
-        Restart();
+        NewRun();
         Load("DentalFacility", DentalFacility);
         Assert.True(ProgressionManager.fuckedRandolphDead);
         DevConsole.Console.Execute("EnterRandolph");

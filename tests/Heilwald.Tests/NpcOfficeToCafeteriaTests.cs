@@ -5,13 +5,6 @@ using Xunit;
 
 public class NpcOfficeToCafeteriaTests : GameTest
 {
-    // NewRun's type initializers run only once in .NET: the last test's managers and saved flags would stay
-    public NpcOfficeToCafeteriaTests()
-    {
-        Manager.ClearInstances();
-        ProgressionManager.toiletPatientHasWater = ProgressionManager.soupWasSeasoned = ProgressionManager.dokhuHasCrown = false;
-    }
-
     [Fact]
     public void J24_Office()
     {
