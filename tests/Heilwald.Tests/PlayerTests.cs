@@ -8,12 +8,10 @@ public class PlayerTests : GameTest
     #region Scene
 
     /// <summary>
-    /// An area with the managers, the in-game menu and the player. The managers of earlier scenes are let go
-    /// first, as MapManager does before it loads a scene
+    /// An area with the managers, the in-game menu and the player
     /// </summary>
     static PlayerController Area(System.Action build = null)
     {
-        Manager.ClearInstances();
         Load("Ward", () => { GameScenes.Base(); build?.Invoke(); });
         return Find<PlayerController>();
     }
