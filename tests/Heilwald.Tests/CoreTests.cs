@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class CoreTests : GameTest
@@ -82,5 +85,194 @@ public class CoreTests : GameTest
         }
         Assert.Equal(new List<string> { "Sickward", "Cafeteria" }, ProgressionManager.unlockedAreas);
         Assert.Contains("Cafeteria", File.ReadAllText("Save/Progression.xml"));
+    }
+
+    [Fact]
+    public void J3_SettingsPersist()
+    {
+        Load("MainMenu");
+        Find<MenuManager>().settingsManager.SetSensitivity(2f);
+        Assert.Contains("Sensitivity", File.ReadAllText("Save/Settings.xml"));
+
+        NewRun();
+        Load("MainMenu");
+        Assert.Equal(2f, SettingsManager.sensitivity);
+        Load("Sickward", () => GameScenes.Base());
+        PlayerController player = Find<PlayerController>();
+        Mouse.current.delta.Set(new Vector2(10f, 0f));
+        Host.Step();
+        Assert.Equal(10f * player.lookSpeed * 2f, player.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
+    public void J4_LoadingMaps()
+    {
+        Load("Base", () => GameScenes.Base());
+        Image fader = Find<MapManager>().fader;
+
+        // No Save/Map.xml: LoadSaved does nothing
+        MapManager.LoadSaved();
+        Host.Run(3f);
+        Assert.Equal(1, SceneManager.sceneCount);
+
+        MapManager.LoadAsyncAdditive("Cafeteria");
+        Host.Run(0.1f);
+        Assert.True(SceneManager.GetSceneByName("Cafeteria").isLoaded);
+        SaveManager.Save(Find<MapManager>());
+        MapManager.UnloadAsync("Cafeteria");
+        Host.Run(0.1f);
+        Assert.False(SceneManager.GetSceneByName("Cafeteria").isLoaded);
+        MapManager.LoadSaved(false);
+        Host.Step();
+        Assert.True(SceneManager.GetSceneByName("Cafeteria").isLoaded);
+
+        // With fade: the fader goes black over two seconds, then the map loads
+        MapManager.Load("Sickward");
+        Host.Run(1f);
+        Assert.Equal("Base", ActiveScene);
+        Assert.InRange(fader.color.a, 0.4f, 0.6f);
+        Host.Run(1.1f);
+        Assert.Equal("Sickward", ActiveScene);
+        Assert.Equal(1, SceneManager.sceneCount);
+
+        MapManager.SetPreviousScene();
+        MapManager.Load("Cafeteria", false);
+        Host.Step();
+        Assert.Equal("Cafeteria", ActiveScene);
+        Assert.Equal("Sickward", MapManager.previousScene);
+
+        MapManager.Reload(false);
+        Host.Step();
+        Assert.Equal("Base", ActiveScene);
+        MapManager.Reload();
+        Host.Run(4.1f);
+        Assert.Equal("Base", ActiveScene);
+
+        fader = Find<MapManager>().fader;
+        MapManager.FadeIn();
+        Host.Run(2.1f);
+        Assert.Equal(0f, fader.color.a);
+        MapManager.Blackscreen();
+        Assert.Equal(1f, fader.color.a);
+
+        Find<MapManager>().NonStaticQuit();
+        Host.Run(1f);
+        Assert.False(Host.IsQuitting);
+        Host.Run(1.1f);
+        Assert.True(Host.IsQuitting);
+    }
+
+    [Fact]
+    public void J5_Transitions()
+    {
+        foreach (string scene in new[] { "Transition_Lore", "Transition" })
+        {
+            Host.Scenes[scene] = () =>
+            {
+                GameScenes.Base();
+                GameScenes.Add<SceneTransition>("SceneTransition").textDisplay = GameScenes.Add<TMPro.TextMeshProUGUI>("Text");
+            };
+        }
+        Host.Scenes["Cafeteria"] = Host.Scenes["Courtyard"] = () => GameScenes.Base();
+        SceneTransitionObject transition = ScriptableObject.CreateInstance<SceneTransitionObject>();
+        transition.nextScene = "Cafeteria";
+        transition.text = "Days later, in the kitchen";
+
+        // A transition object: its text is shown for its reading time, then its next scene loads
+        Load("Sickward", () => GameScenes.Base());
+        MapManager.Transition(transition);
+        Host.Run(2.1f);
+        Assert.Equal("Transition_Lore", ActiveScene);
+        Assert.Equal("Days later, in the kitchen", Find<SceneTransition>().textDisplay.text);
+        Assert.Equal("Sickward", MapManager.previousScene);
+        Host.Run(DialogueManager.CalculateReadTime(transition.text) + 1.9f);
+        Assert.Equal("Transition_Lore", ActiveScene);
+        Host.Run(0.3f);
+        Assert.Equal("Cafeteria", ActiveScene);
+
+        // A transition by name is saved, and the Transition scene goes on to it
+        MapManager.Transition("Courtyard");
+        Host.Run(2.1f);
+        Assert.Equal("Transition", ActiveScene);
+        Host.Run(2.1f);
+        Assert.Equal("Courtyard", ActiveScene);
+        Assert.Contains("Courtyard", File.ReadAllText("Save/Transition.xml"));
+
+        MapManager.TransitionInstantly(transition);
+        Host.Step();
+        Assert.Equal("Transition_Lore", ActiveScene);
+        Assert.Equal("Courtyard", MapManager.previousScene);
+    }
+
+    [Fact]
+    public void J6_LoopholeMap()
+    {
+        Load("Sickward", GameScenes.Managers);
+        ProgressionManager.unlockedAreas.Add("OfficeArea");
+        ProgressionManager.ObtainKeycard(Keycard.KeycardType.Green);
+        ProgressionManager.ObtainNewspaper(Newspaper.NewspaperType.Office_Sickroom);
+        ProgressionManager.ObtainNewspaper(Newspaper.NewspaperType.Office_Prison);
+
+        Host.Scenes["Sickward"] = () => GameScenes.Base();
+        Host.Scenes["LoopholeMap"] = () =>
+        {
+            GameScenes.Managers();
+            LoopholeMapController map = GameScenes.Add<LoopholeMapController>("Map");
+            map.loopholeVFX = map.gameObject.AddComponent<LoopholeVFX>();
+            map.itemsOfKnowledgeDisplay = GameScenes.Add<TMPro.TextMeshProUGUI>("Items");
+            map.select = GameScenes.Clip("Select");
+            map.greenKeycard = new GameObject("Green");
+            map.yellowKeycard = new GameObject("Yellow");
+            map.purpleKeycard = new GameObject("Purple");
+            map.redKeycard = new GameObject("Red");
+            map.turquoiseKeycard = new GameObject("Turquoise");
+            LoopholeMapNode Node(string area, float x)
+            {
+                LoopholeMapNode node = GameScenes.Add<LoopholeMapNode>(area);
+                node.transform.position = new Vector3(x, 0f, x);
+                node.targetMap = area;
+                node.missingExplorationVFX = GameScenes.Add<ParticleSystem>("Marker", node.transform);
+                node.missingExplorationVFX.Play();
+                return node;
+            }
+            LoopholeMapNode office = map.currentNode = Node("OfficeArea", 0f);
+            office.topRight = Node("Sickward", 10f);
+            office.topRight.bottomLeft = office;
+            office.bottomRight = Node("Cafeteria", -10f);
+        };
+        MapManager.Load("LoopholeMap", false);
+        Host.Step();
+        LoopholeMapController map = Find<LoopholeMapController>();
+        LoopholeMapNode office = map.currentNode, sickward = office.topRight;
+        Assert.Equal("Items of Knowledge: 2/9", map.itemsOfKnowledgeDisplay.text);
+        Assert.True(map.greenKeycard.activeSelf);
+        Assert.False(map.yellowKeycard.activeSelf);
+        Assert.False(office.bottomRight.gameObject.activeSelf);
+        Assert.False(office.missingExplorationVFX.gameObject.activeSelf);
+        Assert.True(sickward.missingExplorationVFX.isPlaying);
+
+        // Keys, arrows, mouse and stick move between the unlocked nodes
+        Press(Keyboard.current.dKey);
+        Assert.Same(office, map.currentNode);
+        Press(Keyboard.current.wKey);
+        Assert.Same(sickward, map.currentNode);
+        Press(Keyboard.current.downArrowKey);
+        Assert.Same(office, map.currentNode);
+        Mouse.current.delta.Set(new Vector2(300f, 300f));
+        Host.Step();
+        Mouse.current.delta.Set(Vector2.zero);
+        Assert.Same(sickward, map.currentNode);
+        Gamepad.current.leftStick.Set(new Vector2(-1f, -1f));
+        Host.Run(0.2f);
+        Gamepad.current.leftStick.Set(Vector2.zero);
+        Assert.Same(office, map.currentNode);
+        Press(Keyboard.current.upArrowKey);
+        Assert.Equal(5, Find<AmbienceManager>().globalSFXSource.oneShots.FindAll(x => x == map.select).Count);
+
+        // Entering the node loads its map
+        Press(Gamepad.current.crossButton);
+        Host.Run(2.1f);
+        Assert.True(map.loopholeVFX.enabled);
+        Assert.Equal("Sickward", ActiveScene);
     }
 }
