@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -9,6 +11,35 @@ using Xunit;
 
 public class CoreTests : GameTest
 {
+    public CoreTests() => ResetStatics();
+
+    /// <summary>
+    /// GameTest.NewRun, and the game's statics really back to their initial values: on .NET 10, invoking a type
+    /// initializer through reflection does nothing once it has run, so the initializers are run through IL
+    /// </summary>
+    protected static new void NewRun()
+    {
+        GameTest.NewRun();
+        ResetStatics();
+    }
+
+    private static void ResetStatics()
+    {
+        foreach (Type type in typeof(Manager).Assembly.GetTypes())
+        {
+            if (type.IsGenericTypeDefinition) continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, null);
+            }
+            if (type.TypeInitializer == null) continue;
+            DynamicMethod initializer = new DynamicMethod("Initialize", null, Type.EmptyTypes, type.Module, true);
+            initializer.GetILGenerator().Emit(OpCodes.Call, type.TypeInitializer);
+            initializer.GetILGenerator().Emit(OpCodes.Ret);
+            initializer.Invoke(null, null);
+        }
+    }
+
     [Fact]
     public void J1_MainMenu()
     {
@@ -95,7 +126,8 @@ public class CoreTests : GameTest
         Assert.Contains("Sensitivity", File.ReadAllText("Save/Settings.xml"));
 
         NewRun();
-        Load("MainMenu");
+        Assert.Equal(1f, SettingsManager.sensitivity);
+        Load("MainMenu", GameScenes.MainMenu);
         Assert.Equal(2f, SettingsManager.sensitivity);
         Load("Sickward", () => GameScenes.Base());
         PlayerController player = Find<PlayerController>();
@@ -275,4 +307,126 @@ public class CoreTests : GameTest
         Assert.True(map.loopholeVFX.enabled);
         Assert.Equal("Sickward", ActiveScene);
     }
+
+    /// <summary>
+    /// An area with the Receptionist at the desk in front of the player, and a voice-acted trigger behind
+    /// </summary>
+    private static void Reception()
+    {
+        GameScenes.Base();
+        Receptionist receptionist = GameScenes.Character<Receptionist>("Receptionist", new Vector3(0f, 0f, 2.5f));
+        receptionist.npcName = "Receptionist";
+        receptionist.GetComponent<CharacterController>().center = Vector3.up;
+        VoiceActingDialogueTrigger trigger = GameScenes.Add<VoiceActingDialogueTrigger>("VoiceTrigger");
+        trigger.transform.position = new Vector3(0f, 1f, -30f);
+        trigger.GetComponent<BoxCollider>().isTrigger = true;
+        trigger.interlocuter = receptionist;
+        trigger.audioSource = trigger.gameObject.AddComponent<AudioSource>();
+        trigger.voiceActing = ScriptableObject.CreateInstance<VoiceActingDialogue>();
+        trigger.voiceActing.voiceActing = GameScenes.Clip("Voice", 10f);
+        trigger.voiceActing.subtitles.Add(new VoiceActingDialogue.Subtitle(0f, "One"));
+        trigger.voiceActing.subtitles.Add(new VoiceActingDialogue.Subtitle(0.4f, "Two"));
+    }
+
+    [Fact]
+    public void J7_Dialogue()
+    {
+        Load("DentalFacility", Reception);
+        PlayerController player = Find<PlayerController>();
+        Receptionist receptionist = Find<Receptionist>();
+        DialogueManager dialogue = Find<DialogueManager>();
+        receptionist.progressionStates = Receptionist.ProgressionStates.Waiting2;
+
+        // Talking shows the NPC's name and line; right-click skips to the next line
+        Interact(player, new Vector3(0f, 1f, 2.5f));
+        Assert.Equal("Receptionist", dialogue.nameDisplay.text);
+        Assert.Equal("You think you don't, huh?", dialogue.textDisplay.text);
+        Host.Run(0.5f);
+        Press(Mouse.current.rightButton);
+        Assert.Equal("Well, let me check...", dialogue.textDisplay.text);
+
+        // Walking away cancels
+        Keyboard.current.sKey.Press();
+        Host.Run(3f);
+        Keyboard.current.sKey.Release();
+        Assert.Equal(Receptionist.ProgressionStates.Waiting2, receptionist.progressionStates);
+        Assert.Equal("", dialogue.textDisplay.text);
+
+        // Every line for its reading time, then Advance
+        player.Teleport(Vector3.zero);
+        Press(Keyboard.current.eKey);
+        Host.Run(26f);
+        Assert.Equal(Receptionist.ProgressionStates.Encounter1, receptionist.progressionStates);
+        Host.Run(1f);
+        Assert.Equal(Receptionist.ProgressionStates.Waiting3, receptionist.progressionStates);
+
+        // A persistent dialogue is not cancelled by walking away
+        receptionist.RemindingOfAppointment();
+        player.Teleport(new Vector3(0f, 0f, -20f));
+        Host.Run(2.8f);
+        Assert.Equal(Receptionist.ProgressionStates.Waiting2, receptionist.progressionStates);
+
+        // The console's Cancel and Advance
+        receptionist.Encounter1();
+        DevConsole.Console.Execute("Cancel");
+        Assert.Equal(Receptionist.ProgressionStates.Waiting2, receptionist.progressionStates);
+        receptionist.Encounter1();
+        DevConsole.Console.Execute("Advance");
+        Assert.Equal(Receptionist.ProgressionStates.Waiting3, receptionist.progressionStates);
+
+        dialogue.TalkPlayer("Where am I?");
+        Host.Step();
+        Assert.Equal(("", "Where am I?"), (dialogue.nameDisplay.text, dialogue.textDisplay.text));
+
+        // Voice-acted subtitles are timed from the clip and can't be skipped
+        player.Teleport(new Vector3(0f, 0f, -30f));
+        Host.Run(3.9f);
+        Assert.Equal("One", dialogue.textDisplay.text);
+        Press(Mouse.current.rightButton);
+        Assert.Equal("One", dialogue.textDisplay.text);
+        Host.Run(0.2f);
+        Assert.Equal("Two", dialogue.textDisplay.text);
+        Host.Run(6f);
+        Assert.Equal("", dialogue.textDisplay.text);
+    }
+
+    [Fact]
+    public void J8_Interaction()
+    {
+        Load("DentalFacility", () =>
+        {
+            Reception();
+            FireDoor door = GameScenes.Add<FireDoor>("FireDoor");
+            door.transform.position = new Vector3(20f, 0f, 0f);
+            GameScenes.Add<RangeDetector>("Range", door.transform);
+        });
+        PlayerController player = Find<PlayerController>();
+        Receptionist receptionist = Find<Receptionist>();
+        TMPro.TextMeshProUGUI prompt = Find<InteractionManager>().promptDisplay;
+
+        // One that can't be used shows nothing, one that can shows its prompt; click or cross uses it
+        LookAt(player, new Vector3(0f, 1f, 2.5f));
+        Assert.Equal("", prompt.text);
+        receptionist.progressionStates = Receptionist.ProgressionStates.Waiting2;
+        Host.Step();
+        Assert.Equal("Talk", prompt.text);
+        Press(Mouse.current.leftButton);
+        Assert.Equal(Receptionist.ProgressionStates.Encounter1, receptionist.progressionStates);
+        Assert.Equal("", prompt.text);
+        DevConsole.Console.Execute("Cancel");
+        Press(Gamepad.current.crossButton);
+        Assert.Equal(Receptionist.ProgressionStates.Encounter1, receptionist.progressionStates);
+
+        // The fire door registers its interaction in range, and E uses it
+        player.Teleport(new Vector3(15f, 0f, 0f));
+        Host.Step();
+        Assert.Equal("Open", prompt.text);
+        StringWriter log = new StringWriter();
+        System.Console.SetOut(log);
+        Press(Keyboard.current.eKey);
+        System.Console.SetOut(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+        Assert.Contains("Opening", log.ToString());
+        Assert.Equal("", prompt.text);
+    }
 }
+
