@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -282,6 +283,7 @@ public class CoreTests : GameTest
         Assert.False(office.bottomRight.gameObject.activeSelf);
         Assert.False(office.missingExplorationVFX.gameObject.activeSelf);
         Assert.True(sickward.missingExplorationVFX.isPlaying);
+        Assert.True(Steamworks.SteamUserStats.GetAchievement("RANDOLPHS_OFFICE", out bool achieved) && achieved);
 
         // Keys, arrows, mouse and stick move between the unlocked nodes
         Press(Keyboard.current.dKey);
@@ -428,5 +430,163 @@ public class CoreTests : GameTest
         Assert.Contains("Opening", log.ToString());
         Assert.Equal("", prompt.text);
     }
-}
 
+    /// <summary>
+    /// A trigger box across the corridor ahead of the player
+    /// </summary>
+    private static T Across<T>(float z) where T : Trigger
+    {
+        T trigger = GameScenes.Add<T>(typeof(T).Name);
+        trigger.transform.position = new Vector3(0f, 1f, z);
+        trigger.GetComponent<BoxCollider>().isTrigger = true;
+        trigger.GetComponent<BoxCollider>().size = new Vector3(4f, 2f, 1f);
+        return trigger;
+    }
+
+    [Fact]
+    public void J9_AmbienceAndMusic()
+    {
+        AudioClip calm = GameScenes.Clip("Calm", 60f), chase = GameScenes.Clip("Chase", 60f), wind = GameScenes.Clip("Wind", 60f);
+        Load("Courtyard", () =>
+        {
+            GameScenes.Base();
+            Across<MusicTrigger>(3f).music = calm;
+            Across<MusicTrigger>(8f).music = chase;
+            Across<MusicTrigger>(13f).music = chase;
+            Across<AmbienceTrigger>(18f).ambience = wind;
+        });
+        AmbienceManager ambience = Find<AmbienceManager>();
+        void Walk(float seconds)
+        {
+            Keyboard.current.wKey.Press();
+            Host.Run(seconds);
+            Keyboard.current.wKey.Release();
+            Host.Run(1f);
+        }
+
+        // Walking in starts the music; the next clip cross-fades from the one source to the other
+        Walk(0.7f);
+        Assert.Equal((calm, true, 1f, 0f), (ambience.musicSourceA.clip, ambience.musicSourceA.isPlaying, ambience.musicSourceA.volume, ambience.musicSourceB.volume));
+        Walk(1f);
+        Assert.Equal((chase, 0f, 1f), (ambience.musicSourceB.clip, ambience.musicSourceA.volume, ambience.musicSourceB.volume));
+
+        // The same clip again does not restart it
+        float time = ambience.musicSourceB.time;
+        Walk(1f);
+        Assert.Equal(13.5f, Find<PlayerController>().transform.position.z, 1);
+        Assert.Equal(calm, ambience.musicSourceA.clip);
+        Assert.True(ambience.musicSourceB.time > time + 1f);
+
+        Walk(1f);
+        Assert.Equal((wind, 1f), (ambience.ambienceSourceA.clip, ambience.ambienceSourceA.volume));
+
+        // Stopping fades out; global SFX play on their own source
+        ambience.StopMusic();
+        ambience.StopAmbience();
+        Host.Run(1.1f);
+        Assert.Equal((0f, 0f, 0f), (ambience.musicSourceA.volume, ambience.musicSourceB.volume, ambience.ambienceSourceA.volume));
+        Find<DialogueManager>().playerThink = calm;
+        Find<DialogueManager>().PlayerThinkSFX();
+        Assert.Contains(calm, ambience.globalSFXSource.oneShots);
+    }
+
+    [Fact]
+    public void J10_DevConsole()
+    {
+        Load("PatientHall", () =>
+        {
+            GameScenes.Base();
+            foreach (Clock.Type type in new[] { Clock.Type.Main, Clock.Type.Preset })
+            {
+                Clock clock = GameScenes.Add<Clock>(type + "Clock");
+                clock.gameObject.AddComponent<AudioSource>();
+                clock.clockType = type;
+                clock.animate = false;
+                clock.shortPointer = GameScenes.Add<Transform>("Short", clock.transform);
+                clock.longPointer = GameScenes.Add<Transform>("Long", clock.transform);
+            }
+        });
+        Host.Scenes["Cafeteria"] = () => GameScenes.Base();
+        Clock[] clocks = UnityEngine.Object.FindObjectsOfType<Clock>();
+
+        // An instance binding runs on every live object of its type
+        DevConsole.Console.Execute("Solve");
+        Assert.Equal(new[] { (Clock.Type.Main, 10, 59), (Clock.Type.Preset, 8, 0) }, Array.ConvertAll(clocks, x => (x.clockType, x.hours, x.minutes)));
+
+        ProgressionManager.loopholesUsed = 7;
+        DevConsole.Console.Execute("Save");
+        Assert.Contains("value=\"7\"", File.ReadAllText("Save/Progression.xml"));
+
+        // An unknown command is reported and changes nothing
+        StringWriter log = new StringWriter();
+        System.Console.SetOut(log);
+        DevConsole.Console.Execute("Fly high");
+        System.Console.SetOut(new StreamWriter(System.Console.OpenStandardOutput()) { AutoFlush = true });
+        Assert.Contains("Unknown command \"Fly\"", log.ToString());
+        Host.Run(2.1f);
+        Assert.Equal(("PatientHall", 10, 59), (ActiveScene, clocks[0].hours, clocks[0].minutes));
+
+        // A static binding with its argument
+        DevConsole.Console.Execute("Load Cafeteria");
+        Host.Run(2.1f);
+        Assert.Equal("Cafeteria", ActiveScene);
+    }
+
+    [Fact]
+    public void J11_Achievements()
+    {
+        Load("Attic", GameScenes.Managers);
+        static bool Achieved(string key) => Steamworks.SteamUserStats.GetAchievement(key, out bool achieved) && achieved;
+
+        ProgressionManager.UnlockAchievement("FEARLESS");
+        ProgressionManager.UnlockAchievement("FEARLESS");
+        Assert.True(Achieved("FEARLESS"));
+
+        // An area is complete by its rules, and then its achievement is awarded
+        Assert.False(ProgressionManager.IsAreaComplete("Attic") || ProgressionManager.IsAreaComplete("Sickward"));
+        ProgressionManager.dokhuHasGregory = true;
+        Assert.False(ProgressionManager.IsAreaComplete("Attic"));
+        ProgressionManager.unlockedAreas.AddRange(new[] { "HausersLibrary", "ElectroshockWard", "Courtyard", "Cafeteria" });
+        Assert.True(ProgressionManager.IsAreaComplete("Attic"));
+        Assert.False(ProgressionManager.IsAreaComplete("Sickward"));
+        ProgressionManager.toiletPatientHasWater = true;
+        Assert.True(ProgressionManager.IsAreaComplete("Sickward"));
+        Assert.False(ProgressionManager.IsAreaComplete("HausersLibrary"));
+        ProgressionManager.ObtainKeycard(Keycard.KeycardType.Red);
+        Assert.True(ProgressionManager.IsAreaComplete("HausersLibrary"));
+        Assert.True(Achieved("THE_ATTIC") && Achieved("THE_SICKWARD") && Achieved("HAUSERS_LIBRARY"));
+        Assert.False(Achieved("THE_COURTYARD"));
+
+        ProgressionManager.soupWasSeasoned = true;
+        ProgressionManager.CheckForBirthdays();
+        Assert.False(Achieved("BIRTHDAY_BOYS"));
+        ProgressionManager.dokhuHasCrown = true;
+        ProgressionManager.CheckForBirthdays();
+        Assert.True(Achieved("BIRTHDAY_BOYS"));
+    }
+
+    private class Crumbling : MonoBehaviour, IDestructable
+    {
+        public bool crumbled;
+
+        IEnumerator IDestructable.Destroy()
+        {
+            yield return new WaitForSeconds(1f);
+            crumbled = true;
+        }
+    }
+
+    [Fact]
+    public void J23_DestructionManager()
+    {
+        Load("Sickward", GameScenes.Managers);
+        GameObject wall = new GameObject("Wall");
+        Crumbling crumbling = wall.AddComponent<Crumbling>();
+        DestructionManager.Destroy(crumbling, wall);
+        Host.Run(0.9f);
+        Assert.True(wall && !crumbling.crumbled);
+        Host.Run(0.2f);
+        Assert.True(crumbling.crumbled);
+        Assert.False(wall);
+    }
+}
