@@ -130,7 +130,9 @@ public class CoreTests : GameTest
         Assert.Equal(1f, SettingsManager.sensitivity);
         Load("MainMenu", GameScenes.MainMenu);
         Assert.Equal(2f, SettingsManager.sensitivity);
-        Load("Sickward", () => GameScenes.Base());
+        Host.Scenes["Sickward"] = () => GameScenes.Base();
+        MapManager.Load("Sickward", false);
+        Host.Step();
         PlayerController player = Find<PlayerController>();
         Mouse.current.delta.Set(new Vector2(10f, 0f));
         Host.Step();
@@ -140,8 +142,13 @@ public class CoreTests : GameTest
     [Fact]
     public void J4_LoadingMaps()
     {
-        Load("Base", () => GameScenes.Base());
+        Load("Base", () =>
+        {
+            GameScenes.Base();
+            UnityEngine.Object.FindObjectOfType<MapManager>().fadeInOnStart = true;
+        });
         Image fader = Find<MapManager>().fader;
+        Assert.True(fader.color.a > 0.9f);
 
         // No Save/Map.xml: LoadSaved does nothing
         MapManager.LoadSaved();
@@ -181,8 +188,9 @@ public class CoreTests : GameTest
         Host.Run(4.1f);
         Assert.Equal("Base", ActiveScene);
 
+        // The map fades in from black as it starts
         fader = Find<MapManager>().fader;
-        MapManager.FadeIn();
+        Assert.True(fader.color.a > 0.9f);
         Host.Run(2.1f);
         Assert.Equal(0f, fader.color.a);
         MapManager.Blackscreen();
