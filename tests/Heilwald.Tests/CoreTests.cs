@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -12,35 +11,6 @@ using Xunit;
 
 public class CoreTests : GameTest
 {
-    public CoreTests() => ResetStatics();
-
-    /// <summary>
-    /// GameTest.NewRun, and the game's statics really back to their initial values: on .NET 10, invoking a type
-    /// initializer through reflection does nothing once it has run, so the initializers are run through IL
-    /// </summary>
-    protected static new void NewRun()
-    {
-        GameTest.NewRun();
-        ResetStatics();
-    }
-
-    private static void ResetStatics()
-    {
-        foreach (Type type in typeof(Manager).Assembly.GetTypes())
-        {
-            if (type.IsGenericTypeDefinition) continue;
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, null);
-            }
-            if (type.TypeInitializer == null) continue;
-            DynamicMethod initializer = new DynamicMethod("Initialize", null, Type.EmptyTypes, type.Module, true);
-            initializer.GetILGenerator().Emit(OpCodes.Call, type.TypeInitializer);
-            initializer.GetILGenerator().Emit(OpCodes.Ret);
-            initializer.Invoke(null, null);
-        }
-    }
-
     [Fact]
     public void J1_MainMenu()
     {
