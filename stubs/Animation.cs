@@ -30,11 +30,6 @@ namespace UnityEngine
 
         public float playbackTime { get; set; }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            m_State = stateName;
-        }
-
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity, float normalizedTransitionTime = 0f)
         {
             m_State = stateName;

@@ -107,7 +107,6 @@ namespace UnityEngine
             AudioListener.volume = 1f;
             RenderSettings.ResetState();
             Gizmos.ResetState();
-            EventSystems.EventSystem.current = null;
             Random.InitState(0);
             Steamworks.SteamUserStats.Reset();
         }

@@ -33,37 +33,6 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        private static EventSystem s_Current;
-
-        // As Unity, the EventSystem that was enabled first while no other was current.
-        public static EventSystem current
-        {
-            get => s_Current;
-            set => s_Current = value;
-        }
-
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
-        }
-
-        private void OnEnable()
-        {
-            if (s_Current == null)
-            {
-                s_Current = this;
-            }
-        }
-
-        private void OnDisable()
-        {
-            if (ReferenceEquals(s_Current, this))
-            {
-                s_Current = null;
-            }
-        }
     }
 }
 
