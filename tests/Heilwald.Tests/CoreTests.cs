@@ -379,6 +379,9 @@ public class CoreTests : GameTest
             FireDoor door = GameScenes.Add<FireDoor>("FireDoor");
             door.transform.position = new Vector3(20f, 0f, 0f);
             GameScenes.Add<RangeDetector>("Range", door.transform);
+            GeneralPickup bucket = GameScenes.Add<GeneralPickup>("Bucket");
+            (bucket.transform.position, bucket.prompt) = (new Vector3(17f, 1f, 0f), "Take bucket");
+            bucket.gameObject.AddComponent<BoxCollider>();
         });
         PlayerController player = Find<PlayerController>();
         Receptionist receptionist = Find<Receptionist>();
@@ -400,6 +403,12 @@ public class CoreTests : GameTest
         // The fire door registers its interaction in range, and E uses it
         player.Teleport(new Vector3(15f, 0f, 0f));
         Host.Step();
+        Assert.Equal("Open", prompt.text);
+
+        // Looking at another interactable shows its prompt; looking away brings the registered one back
+        LookAt(player, new Vector3(17f, 1f, 0f));
+        Assert.Equal("Take bucket", prompt.text);
+        LookAt(player, new Vector3(15f, 1f, 5f));
         Assert.Equal("Open", prompt.text);
         StringWriter log = new StringWriter();
         System.Console.SetOut(log);

@@ -85,7 +85,7 @@ public class InteractionManager : Manager
         }
     }
 
-    void FindHighestPriorityInteraction()
+    public void FindHighestPriorityInteraction()
     {
         if (interactionQueue.Count > 0)
         {

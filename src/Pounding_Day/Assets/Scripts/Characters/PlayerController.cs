@@ -109,9 +109,9 @@ public class PlayerController : ControllableCharacter
         }
         if (interactable != null && !interactable.CanInteract) interactable = null;
 
-        // Only hide the prompt when looking away, so that registered interactions keep theirs
+        // On looking away, show the highest-priority registered interaction's prompt again, or clear it
         if (interactable != null) interactionManager.ShowPrompt(interactable);
-        else if (lookedAtInteractable != null) interactionManager.HidePrompt();
+        else if (lookedAtInteractable != null) interactionManager.FindHighestPriorityInteraction();
         lookedAtInteractable = interactable;
 
         if (hasControl && InputManager.CombineButtonResultsOr(InputManager.GetEKeyDown, InputManager.GetLMBDown, InputManager.GetCrossButtonDown))
