@@ -91,6 +91,13 @@ public class ToiletPatient_Yard : NPC, IInteractable
     }
     public override void OnCancelDialoge()
     {
+        // Walked away from before he could ask, he waits to be talked to again
+        if (progressionStates == ProgressionStates.Encounter1)
+        {
+            progressionStates = ProgressionStates.Waiting1;
+            cb.Stop();
+            return;
+        }
         animator.CrossFadeInFixedTime("Retract", 0.2f);
         progressionStates = ProgressionStates.Gone;
         cb.Stop();

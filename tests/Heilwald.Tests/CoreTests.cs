@@ -53,6 +53,19 @@ public class CoreTests : GameTest
         Assert.Equal("LoopholeMap", ActiveScene);
     }
 
+    private class SavedTree : ISavable, ILoadable
+    {
+        public SaveTree tree = new SaveTree();
+
+        public bool Save(out SaveTree tree, out string name)
+        {
+            (tree, name) = (this.tree, "Tree");
+            return true;
+        }
+
+        public void Load(in SaveTree tree) => this.tree = tree;
+    }
+
     [Fact]
     public void J2_ProgressIsSavedAndLoaded()
     {
@@ -87,6 +100,16 @@ public class CoreTests : GameTest
         }
         Assert.Equal(new List<string> { "Sickward", "Cafeteria" }, ProgressionManager.unlockedAreas);
         Assert.Contains("Cafeteria", File.ReadAllText("Save/Progression.xml"));
+
+        // A branch holding an engine type or an enum comes back as it was saved
+        SavedTree tree = new SavedTree();
+        tree.tree.AddBranch(new SaveTreeBranch("Spot", new Vector3(1f, 2.5f, -3f)));
+        tree.tree.AddBranch(new SaveTreeBranch("Mode", MenuManager.MenuMode.InGame));
+        SaveManager.Save(tree);
+        SaveManager.Load(tree, "Tree", "", true);
+        Assert.True(tree.tree.GetBranch("Spot", out SaveTreeBranch spot) & tree.tree.GetBranch("Mode", out SaveTreeBranch mode));
+        Assert.Equal(new Vector3(1f, 2.5f, -3f), spot.value);
+        Assert.Equal(MenuManager.MenuMode.InGame, mode.value);
     }
 
     [Fact]

@@ -27,6 +27,11 @@ public class NpcCourtyardToLibraryTests : GameTest
         collector.HitGround();
         collector.Idle();
         Host.Run(1.5f);
+
+        // Walked away from in the middle of his request, he asks again when the player comes back
+        Talk(patient);
+        Walk(Keyboard.current.sKey, 3f);
+        Walk(Keyboard.current.wKey, 3f);
         Talk(patient, "Didn't expect me to be here, did you?");
         Talk(collector, "Hnnggghhh");
 

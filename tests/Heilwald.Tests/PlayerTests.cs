@@ -118,6 +118,12 @@ public class PlayerTests : GameTest
         Assert.Equal(90f, Yaw(player.transform), 2);
         Host.Run(2f);
         Near(new Vector3(3f, 0f, 3f), player.transform.position);
+
+        // Of inputs that all pull back, the largest is the one pulling least
+        keys.sKey.Press();
+        pad.leftStick.Set(new Vector2(0f, -.5f));
+        Host.Step();
+        Assert.Equal(-1f, InputManager.CombineResultsMax(InputManager.GetWASDY, InputManager.GetLeftStickY));
     }
 
     [Fact]

@@ -1,4 +1,6 @@
 using System.Xml;
+using System.Xml.Serialization;
+using System.Linq;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -127,7 +129,11 @@ public static class SaveManager
         {
             // The type is kept so that a loader can cast the value back
             element.SetAttribute("type", branch.value.GetType().FullName);
-            element.SetAttribute("value", System.Convert.ToString(branch.value, CultureInfo.InvariantCulture));
+            // A value that can't be converted to text, such as a vector, is written as XML
+            System.IO.StringWriter value = new System.IO.StringWriter();
+            if (branch.value is System.IConvertible) value.Write(System.Convert.ToString(branch.value, CultureInfo.InvariantCulture));
+            else new XmlSerializer(branch.value.GetType()).Serialize(value, branch.value);
+            element.SetAttribute("value", value.ToString());
         }
         foreach (SaveTreeBranch child in branch.GetBranches())
         {
@@ -143,7 +149,12 @@ public static class SaveManager
             object value = null;
             if (childElement.HasAttribute("type"))
             {
-                value = System.Convert.ChangeType(childElement.GetAttribute("value"), System.Type.GetType(childElement.GetAttribute("type")), CultureInfo.InvariantCulture);
+                // The type may be the engine's or the game's, so every loaded assembly is asked for it
+                System.Type type = System.AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(childElement.GetAttribute("type"))).First(x => x != null);
+                string text = childElement.GetAttribute("value");
+                value = type.IsEnum ? System.Enum.Parse(type, text)
+                    : typeof(System.IConvertible).IsAssignableFrom(type) ? System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture)
+                    : new XmlSerializer(type).Deserialize(new System.IO.StringReader(text));
             }
             ReadBranches(childElement, branch.AddBranch(new SaveTreeBranch(childElement.GetAttribute("name"), value)));
         }

@@ -124,5 +124,6 @@ public class AmbienceManager : Manager
             t += Time.deltaTime;
             yield return null;
         }
+        AudioListener.volume = 1f;
     }
 }

@@ -94,7 +94,7 @@ public class DialogueManager : Manager
                 }
 
                 // When the player walks away from the interlocuter, the conversation is cancelled
-                if (dialogueMayBeCancelled && interlocuter != null && distance > 15)
+                if (dialogueMayBeCancelled && interlocuter != null && currentDialogue != null && distance > 15)
                 {
                     interlocuter.StopLookingAt();
                     ClearQueue();

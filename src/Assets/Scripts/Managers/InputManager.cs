@@ -31,7 +31,7 @@ public class InputManager : Manager
     }
     public static float CombineResultsMax(params AxisInput[] axisInputs)
     {
-        float result = 0;
+        float result = Mathf.NegativeInfinity;
 
         foreach (AxisInput input in axisInputs)
         {

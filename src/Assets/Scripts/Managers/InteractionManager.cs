@@ -43,7 +43,7 @@ public class InteractionManager : Manager
     {
         var i = new Interaction(interactable, prompt, priority);
 
-        if (!interactionQueue.Contains(i))
+        if (!interactionQueue.Exists(x => x.interactable == interactable))
         {      
             interactionQueue.Add(i);
             FindHighestPriorityInteraction();

@@ -18,6 +18,7 @@ public class ToiletPatient : NPC {
     public AudioClip approach, talk, warn, call;
 
     Timer heideltrautTimer = new(60f);
+    Coroutine warning;
 
     public override string Prompt => "Give Glass of Water";
     public override bool CanInteract => progressionStates == ProgressionStates.FollowingPlayer && player.HasItem(GeneralPickup.PickupType.GlassOfWater);
@@ -138,7 +139,7 @@ public class ToiletPatient : NPC {
                 state = States.FollowingPlayer;
                 glassOfWater.SetActive(true);
                 glassOfWater.transform.position = waterSpawnpoints[Random.Range(0, waterSpawnpoints.Length)].position;
-                StartCoroutine(Warn());
+                warning = StartCoroutine(Warn());
                 break;
             case ProgressionStates.ThankingPlayer:
                 cb.Stop();
@@ -175,6 +176,7 @@ public class ToiletPatient : NPC {
         cb.PlayOneShot(warn);
     }
     protected override void NInteract(){
+        StopCoroutine(warning);
         progressionStates = ProgressionStates.ThankingPlayer;
         state = States.Idling;
         Thank();

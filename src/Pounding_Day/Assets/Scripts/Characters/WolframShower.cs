@@ -250,7 +250,7 @@ public class WolframShower : NPC
         while (t < 1f)
         {
             t += Time.deltaTime / 8f;
-            water.position = Vector3.Lerp(Vector3.up*waterHeight,Vector3.up*-2f,t);
+            water.position = new Vector3(water.position.x, Mathf.Lerp(waterHeight, -2f, t), water.position.z);
             yield return null;
         }
     }
