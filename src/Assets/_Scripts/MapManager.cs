@@ -111,8 +111,8 @@ public class MapManager : Manager, ISavable, ILoadable
             yield break;
         }
 
-        var loadAsync = SceneManager.UnloadSceneAsync(sceneName);
-        while (!loadAsync.isDone)
+        var unloadAsync = SceneManager.UnloadSceneAsync(sceneName);
+        while (!unloadAsync.isDone)
         {
             yield return null;
         }

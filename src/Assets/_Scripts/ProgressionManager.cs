@@ -151,15 +151,15 @@ public class ProgressionManager : Manager, ISavable, ILoadable
         Save();
     }
 
-    public static void ObtainGoldenToilet(GoldenToilet.GoldenToiletType goldenToiletIndex)
+    public static void ObtainGoldenToilet(GoldenToilet.GoldenToiletType goldenToiletType)
     {
-        goldenToiletsInPosession |= (int)goldenToiletIndex;
+        goldenToiletsInPosession |= (int)goldenToiletType;
         Save();
     }
 
-    public static bool HasGoldenToilet(GoldenToilet.GoldenToiletType goldenToiletIndex)
+    public static bool HasGoldenToilet(GoldenToilet.GoldenToiletType goldenToiletType)
     {
-        return (goldenToiletsInPosession & (int)goldenToiletIndex) == (int)goldenToiletIndex;
+        return (goldenToiletsInPosession & (int)goldenToiletType) == (int)goldenToiletType;
     }
 
     public static int GetNumObtainedGoldenToilets()
@@ -402,13 +402,13 @@ public class ProgressionManager : Manager, ISavable, ILoadable
         {
             pedestalUnlocked = (bool)pedestalUnlockedBranch.value;
         }
-        if (tree.GetBranch("Helene", out SaveTreeBranch hopeJarBranch))
+        if (tree.GetBranch("Helene", out SaveTreeBranch heleneBranch))
         {
-            if (hopeJarBranch.GetBranch("PlayerHasMeds1", out SaveTreeBranch playerHasMeds1Branch))
+            if (heleneBranch.GetBranch("PlayerHasMeds1", out SaveTreeBranch playerHasMeds1Branch))
             {
                 playerHasMeds1 = (bool)playerHasMeds1Branch.value;
             }
-            if (hopeJarBranch.GetBranch("PlayerHasMeds2", out SaveTreeBranch playerHasMeds2Branch))
+            if (heleneBranch.GetBranch("PlayerHasMeds2", out SaveTreeBranch playerHasMeds2Branch))
             {
                 playerHasMeds2 = (bool)playerHasMeds2Branch.value;
             }

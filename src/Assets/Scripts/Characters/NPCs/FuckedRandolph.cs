@@ -97,7 +97,7 @@ public class FuckedRandolph : NPC
 				Move(transform.forward * movementSpeed, true, true);
 				Screaming();
 
-				if(Physics.SphereCast(transform.position + Vector3.up * 5f, ct.radius * .4f, transform.forward, out RaycastHit ray, ct.radius * 2f, crashMask))
+				if(Physics.SphereCast(transform.position + Vector3.up * 5f, ct.radius * .4f, transform.forward, out RaycastHit hit, ct.radius * 2f, crashMask))
 				{
 					progressionStates = ProgressionStates.Crashed;
 					animator.CrossFadeInFixedTime("Crash", 0);

@@ -9,9 +9,9 @@ public class VoiceActingDialogueTrigger : Trigger
     {
         audioSource.clip = voiceActing.voiceActing;
         audioSource.Play();
-        DialogueManager instance = Manager.GetInstance<DialogueManager>();
-        instance.Talk(interlocuter, voiceActing);
-        instance.MakeDialoguePersistent();
+        DialogueManager dialogueManager = Manager.GetInstance<DialogueManager>();
+        dialogueManager.Talk(interlocuter, voiceActing);
+        dialogueManager.MakeDialoguePersistent();
         return true;
     }
 }
