@@ -92,7 +92,7 @@ public class NurseAnne : NPC
                     taseTimer = new Timer(UnityEngine.Random.Range(1.5f, 3));
                 }
 
-                if ((int) progressionStates < (int)ProgressionStates.Encountering2)
+                if (progressionStates < ProgressionStates.Encountering2)
                 {
                     if (!IsCharacterVisible(player))
                     {

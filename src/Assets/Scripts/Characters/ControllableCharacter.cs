@@ -81,7 +81,6 @@ public abstract class ControllableCharacter : Character
         dir.Scale(new Vector3(1, 0, 1));
         dir.Normalize();
 
-        Vector3 right = Vector3.Cross(Vector3.up, dir);
         if (stickToGround && Physics.Raycast(new Ray(transform.position + ct.center, Vector3.down), out RaycastHit hit, ct.height * .5f + 2f, groundMask))
         {
             dir = Vector3.Cross(Vector3.Cross(hit.normal, dir), hit.normal);

@@ -68,7 +68,7 @@ public abstract class NPC : ControllableCharacter, IInteractable
 
     protected override void CCUpdate()
     {
-        if ((bool) player)
+        if (player)
         {
             if (!playerInRange)
             {

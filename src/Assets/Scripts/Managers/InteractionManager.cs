@@ -41,11 +41,9 @@ public class InteractionManager : Manager
 
     public void Register(IInteractable interactable, string prompt, int priority = 0)
     {
-        var i = new Interaction(interactable, prompt, priority);
-
         if (!interactionQueue.Exists(x => x.interactable == interactable))
         {      
-            interactionQueue.Add(i);
+            interactionQueue.Add(new Interaction(interactable, prompt, priority));
             FindHighestPriorityInteraction();
         }
     }

@@ -62,19 +62,19 @@ public class LoopholeMapNode : MonoBehaviour
     private void OnDrawGizmos()
     {
         Gizmos.color = Color.green;
-        if ((bool)topRight)
+        if (topRight)
         {
             Gizmos.DrawLine(base.transform.position, topRight.transform.position);
         }
-        if ((bool)bottomRight)
+        if (bottomRight)
         {
             Gizmos.DrawLine(base.transform.position, bottomRight.transform.position);
         }
-        if ((bool)bottomLeft)
+        if (bottomLeft)
         {
             Gizmos.DrawLine(base.transform.position, bottomLeft.transform.position);
         }
-        if ((bool)topLeft)
+        if (topLeft)
         {
             Gizmos.DrawLine(base.transform.position, topLeft.transform.position);
         }

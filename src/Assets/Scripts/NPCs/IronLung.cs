@@ -100,7 +100,7 @@ public class IronLung : NPC
 		case ProgressionStates.Chasing:
 			Accelerate(1.6f);
 			Rotate(invert: false);
-			GoToLocation(((Component)player).transform.position);
+			GoToLocation(player.transform.position);
 			if (angryTimer.HasTimerRunOut())
 			{
 				cb.PlayOneShot(angrySFX.Get(), 2f);
@@ -158,8 +158,8 @@ public class IronLung : NPC
 		yield return new WaitForSeconds(2f);
 		cb.PlayOneShot(sob);
 		yield return new WaitForSeconds(3f);
-		((Collider)ct).enabled = false;
-		Manager.GetInstance<DialogueManager>().TalkPlayer(new string[2] { "I...", "I'm sorry." });
+		ct.enabled = false;
+		Manager.GetInstance<DialogueManager>().TalkPlayer("I...", "I'm sorry.");
 		Manager.GetInstance<DialogueManager>().PlayerThinkSFX();
 	}
 
@@ -176,15 +176,15 @@ public class IronLung : NPC
 		progressionStates = ProgressionStates.Leaving;
 		animator.CrossFadeInFixedTime("Walk", 0.2f);
 		wheelsSFX.Play();
-		Manager.GetInstance<DialogueManager>().TalkPlayer(new string[2] { "What... is that?", "It took the meds!" });
+		Manager.GetInstance<DialogueManager>().TalkPlayer("What... is that?", "It took the meds!");
 		Manager.GetInstance<DialogueManager>().PlayerThinkSFX();
 	}
 
 	protected override void COnTriggerEnter(Collider col)
 	{
-		if (((Component)col).gameObject.tag == "Door" && ((Component)col).TryGetComponent<Door>(out var component) && !component.locked && !component.IsOpen)
+		if (col.gameObject.tag == "Door" && col.TryGetComponent<Door>(out var door) && !door.locked && !door.IsOpen)
 		{
-			component.UseDoor(base.transform.position);
+			door.UseDoor(base.transform.position);
 		}
 	}
 }
@@ -202,7 +202,7 @@ public class IronLungArm : MonoBehaviour
 
 	private void Awake()
 	{
-		animator = ((Component)this).GetComponent<Animator>();
+		animator = GetComponent<Animator>();
 	}
 
 	public void Activate()
